@@ -1,5 +1,3 @@
-using Analyzer;
-
 namespace AnalyzerTask
 {
     /// <summary>
