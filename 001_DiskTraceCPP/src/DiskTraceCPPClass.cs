@@ -1,6 +1,6 @@
 namespace DiskTraceCPP;
 
-public class DiskTraceCPPClass
+public partial class DiskTraceCPPClass
 {
 	public int getFirstTraceBootDiskNumber()
 	{
