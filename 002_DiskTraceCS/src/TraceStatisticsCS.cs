@@ -86,10 +86,10 @@ namespace DiskTraceCS
                             // this tracefile into an asciiz.
                             unsafe
                             {
-                                // The native reader takes an 8-bit null-terminated path. GetBytes
-                                // adds no terminator and replaces any non-ASCII character with
+                                // The native reader takes an 8-bit null-terminated path, hence the
+                                // appended NUL. GetBytes replaces any non-ASCII character with
                                 // '?', so such a path will not match the file on disk.
-                                byte[] array = System.Text.Encoding.ASCII.GetBytes(tracefile);
+                                byte[] array = System.Text.Encoding.ASCII.GetBytes(tracefile + "\0");
                                 // The array stays pinned only inside this block, so the native
                                 // call must finish with the pointer before the block ends.
                                 fixed (byte* p = array)
