@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
-using IDUUInstallNamespace;
+using IDUUInstall;
 using Microsoft.Win32;
 using DriverInfoNamespace;
 

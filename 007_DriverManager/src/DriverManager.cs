@@ -1693,7 +1693,7 @@ namespace Driver_Manager
 
                         Journal.TraceInformation("Driver Info In:");
                         Journal.TraceInformation(_driverInstallQueue[driverID].detectionInfo.ToDebugString());
-                        var driverInfo = new IduuInstall().InstallDriver(_driverInstallQueue[driverID].detectionInfo);
+                        var driverInfo = new IDUUInstall.IDUUInstall().InstallDriver(_driverInstallQueue[driverID].detectionInfo, _driverInstallQueue[driverID].Installed_Version, _driverInstallQueue[driverID].Version);
 
                         if (driverInfo.IsInstallSuccessful)
                         {
