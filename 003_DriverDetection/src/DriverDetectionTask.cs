@@ -47,7 +47,7 @@ namespace DriverDetection
                 throw new ArgumentNullException("options", "analyzer task execution options are not set up correctly.");
             }
 
-            options.Logger.Log(SvcLogger.LogLevel.Info, "Driver detection module started...");
+            options.Logger.Log(SvcLogger.LogLevel.INFO, "Driver detection module started...");
 
             // Each step catches and logs its own errors, so a failure in one does not stop the
             // steps after it.
@@ -57,7 +57,7 @@ namespace DriverDetection
 
             GetDriverScanResults(options);
 
-            options.Logger.Log(SvcLogger.LogLevel.Info, "Driver detection module completed...");
+            options.Logger.Log(SvcLogger.LogLevel.INFO, "Driver detection module completed...");
         }
         
         /// <summary>
@@ -70,13 +70,13 @@ namespace DriverDetection
                 // The folder path is concatenated with a trailing separator before Path.Combine,
                 // so the file name is appended directly to it.
                 string sourceFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\Intel\\SUR\\IDUU\\AppData\\", file);
-                options.Logger.Log(SvcLogger.LogLevel.Info, "looking for the file: " + sourceFile);
+                options.Logger.Log(SvcLogger.LogLevel.INFO, "looking for the file: " + sourceFile);
 
                 if (File.Exists(sourceFile))
                 {
                     try
                     {
-                        options.Logger.Log(SvcLogger.LogLevel.Info, "copying the file: " + sourceFile);
+                        options.Logger.Log(SvcLogger.LogLevel.INFO, "copying the file: " + sourceFile);
                         string destFile = Path.Combine(options.CollectorDataLocation, options.DefaultRelativeUploadDataLocation, file);
 
                         // Copy with overwrite, then delete, so a file left by an earlier run in
@@ -88,7 +88,7 @@ namespace DriverDetection
                     }
                     catch (Exception e)
                     {
-                        options.Logger.Log(SvcLogger.LogLevel.Error, "error while processing a file: " + sourceFile + " " + e.Message);
+                        options.Logger.Log(SvcLogger.LogLevel.ERROR, "error while processing a file: " + sourceFile + " " + e.Message);
                     }
                 }
             }
@@ -103,13 +103,13 @@ namespace DriverDetection
 
             try
             {
-                logger.Log(SvcLogger.LogLevel.Info, "Querying Event Log starts");
+                logger.Log(SvcLogger.LogLevel.INFO, "Querying Event Log starts");
 
                 // The query window runs from the previous analysis time up to this run's start
                 // time.
                 List<EventRecord> installationStatusEventData = GetEventRecords(options.LastAnalysisTime, options.StartTime, "Application", "IDUU 2.0", logger);
 
-                logger.Log(SvcLogger.LogLevel.Info, "installation status count: " + installationStatusEventData.Count());
+                logger.Log(SvcLogger.LogLevel.INFO, "installation status count: " + installationStatusEventData.Count());
 
                 List<XElement> installationStatusList = new List<XElement>();
 
@@ -131,7 +131,7 @@ namespace DriverDetection
                     }
                     catch (XmlException e)
                     {
-                        logger.Log(SvcLogger.LogLevel.Warning, "Error parsing IDUU driver installation status. Details: " + e + "\nRecords: " + eventRecordDetails);
+                        logger.Log(SvcLogger.LogLevel.WARNING, "Error parsing IDUU driver installation status. Details: " + e + "\nRecords: " + eventRecordDetails);
                     }
                 }
 
@@ -140,7 +140,7 @@ namespace DriverDetection
                 if (installationStatusList.Count != 0)
                 {
 
-                    logger.Log(SvcLogger.LogLevel.Info, "Saving installation status");
+                    logger.Log(SvcLogger.LogLevel.INFO, "Saving installation status");
                     var installationStatusListXml = new XElement("InstallationDevices", installationStatusList);
                     // Save overwrites any InstallationStatus.xml already in the upload folder.
                     installationStatusListXml.Save(Path.Combine(options.CollectorDataLocation, options.DefaultRelativeUploadDataLocation, "InstallationStatus.xml"));
@@ -148,7 +148,7 @@ namespace DriverDetection
             }
             catch (Exception e)
             {
-                logger.Log(SvcLogger.LogLevel.Error, "Error while getting driver installation status. Details: " + e.ToString());
+                logger.Log(SvcLogger.LogLevel.ERROR, "Error while getting driver installation status. Details: " + e.ToString());
             }
         }
 
@@ -169,7 +169,7 @@ namespace DriverDetection
             // format to match the SystemTime the event log stores. An event stamped exactly at the
             // previous run's end can therefore be read again in this run.
             string queryString = string.Format("*[System[ Provider[@Name = '{0}'] and TimeCreated[@SystemTime >= '{1}'] and TimeCreated[@SystemTime <= '{2}']]]", providerName, afterTimestamp.ToUniversalTime().ToString("o"), beforeTimestamp.ToUniversalTime().ToString("o"));
-            logger.Log(SvcLogger.LogLevel.Info, "every query string: " + queryString);
+            logger.Log(SvcLogger.LogLevel.INFO, "every query string: " + queryString);
 
             EventLogQuery eventLogQuery = new EventLogQuery(logName, PathType.LogName, queryString);
             EventLogReader eventLogReader = new EventLogReader(eventLogQuery);
