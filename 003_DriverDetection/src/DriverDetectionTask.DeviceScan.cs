@@ -16,7 +16,7 @@ namespace DriverDetection
         /// <summary>
         /// Win32_PnPSignedDriver properties saved for each device.
         /// </summary>
-        private string[] deviceProperties = new string[] {"DeviceName", "DeviceID", "DeviceClass", "HardWareID", "CompatID", "Manufacturer", "DriverProviderName", "DriverVersion", "DriverDate", "InfName", "IsSigned"};
+        private string[] deviceProperties = new string[] {"DeviceName", "DeviceID", "HardWareID", "DeviceClass", "ClassGuid", "Manufacturer", "DriverProviderName", "DriverName", "DriverVersion", "DriverDate", "InfName", "IsSigned"};
 
         /// <summary>
         /// Reads the machine's devices and their drivers through WMI and saves them in the upload folder.
