@@ -1,0 +1,130 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Driver_Manager;
+using Xunit;
+
+namespace Tests.Service
+{
+    [CollectionDefinition("Service")]
+    public class ServiceCollection : ICollectionFixture<ServiceFixture> { }
+
+    /// <summary>
+    /// Runs the driver download service stand-in (stubs/service/serve.py) on 127.0.0.1:443 over a
+    /// catalogue folder that each test writes. test.sh runs these tests under the service's lock.
+    /// </summary>
+    public class ServiceFixture : IDisposable
+    {
+        public const string Mirror = "https://downloadmirror.intel.com";
+        public readonly string Dir = Path.Combine(Path.GetTempPath(), "service-tests-" + Guid.NewGuid().ToString("N"));
+        public string CatalogueDir => Path.Combine(Dir, "catalogue");
+        public string ReceivedDir => Path.Combine(Dir, "received");
+        public string WmiDir => Path.Combine(Dir, "wmi");
+        private Process _service;
+
+        /// <summary>The major.minor that DriverManager matches against the OS list.</summary>
+        public static readonly string OsVersion = Environment.OSVersion.Version.Major + "." + Environment.OSVersion.Version.Minor;
+
+        public ServiceFixture()
+        {
+            Directory.CreateDirectory(Path.Combine(CatalogueDir, "files"));
+            Directory.CreateDirectory(WmiDir);
+            Environment.SetEnvironmentVariable("WMI_REPOSITORY", WmiDir);
+            Start();
+        }
+
+        public void Start()
+        {
+            var root = Path.GetDirectoryName(typeof(ServiceFixture).Assembly.Location);
+            while (!File.Exists(Path.Combine(root, "stubs", "service", "serve.py")))
+                root = Path.GetDirectoryName(root.TrimEnd('/'));
+            _service = Process.Start(new ProcessStartInfo("python3", $"\"{Path.Combine(root, "stubs", "service", "serve.py")}\" \"{CatalogueDir}\" \"{ReceivedDir}\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+            });
+            if (_service.StandardOutput.ReadLine() != "listening")
+                throw new InvalidOperationException("The service stand-in did not start (is 127.0.0.1:443 taken, or stubs/service/setup.sh not run?)");
+        }
+
+        public void Stop()
+        {
+            _service.Kill();
+            _service.WaitForExit();
+        }
+
+        public void Dispose()
+        {
+            Stop();
+            Environment.SetEnvironmentVariable("WMI_REPOSITORY", null);
+            Directory.Delete(Dir, true);
+        }
+
+        /// <summary>A DriverManager with the service's URLs, as the window's settings give them.</summary>
+        public DriverManager NewDriverManager()
+        {
+            var manager = new DriverManager();
+            manager.DriverManagerSettings.ApiUrl = "https://downloadcenter.intel.com/iduu/";
+            manager.DriverManagerSettings.IduuXmlUrl = "https://downloadmirror.intel.com/IDUU/";
+            manager.DriverManagerSettings.Download_Directory = Path.Combine(Dir, "downloads");
+            return manager;
+        }
+
+        /// <summary>Writes catalogue.xml from its parts (ProductLine, OperatingSystem, IduuVersion, Driver elements).</summary>
+        public void Catalogue(params XElement[] parts)
+        {
+            new XElement("Catalogue", parts.Where(p => p.Name != "Driver"),
+                new XElement("Drivers", parts.Where(p => p.Name == "Driver"))).Save(Path.Combine(CatalogueDir, "catalogue.xml"));
+        }
+
+        /// <summary>Writes the WMI repository: one file a class, one element an instance.</summary>
+        public void Wmi(params XElement[] classes)
+        {
+            foreach (var file in Directory.GetFiles(WmiDir))
+                File.Delete(file);
+            foreach (var c in classes)
+                c.Save(Path.Combine(WmiDir, c.Name + ".xml"));
+        }
+
+        public static XElement Line(int id, string name, params XElement[] boards) =>
+            new XElement("ProductLine", new XAttribute("Id", id), new XAttribute("Name", name), boards);
+
+        public static XElement Board(int id, string name, string aliases) =>
+            new XElement("Board", new XAttribute("Id", id), new XAttribute("Name", name), new XAttribute("Aliases", aliases));
+
+        public static XElement Os(int id, string name, string version) =>
+            new XElement("OperatingSystem", new XAttribute("Name", name), new XAttribute("EPMID", id),
+                new XAttribute("Is64", Environment.Is64BitOperatingSystem ? 1 : 0), new XAttribute("IsServer", 0), new XAttribute("Version", version));
+
+        /// <summary>A driver node as Driver reads it, for the boards listed (space separated).</summary>
+        public static XElement Driver(string boards, string type, string version, string url, bool current = true, bool intelComponent = false,
+                                      int[] os = null, string[] signatures = null, string registrySubkey = null) =>
+            new XElement("Driver", new XAttribute("Boards", boards),
+                new XElement("Driver_Name", type + " driver"),
+                new XElement("Type", type),
+                new XElement("Version", version),
+                new XElement("Release_Date", "2016-05-01"),
+                new XElement("IsCurrent", current),
+                new XElement("IntelComponent", intelComponent),
+                new XElement("File_Url", url),
+                new XElement("Supported_OS_ID", (os ?? new[] { 1 }).Select(i => new XElement("ID", i))),
+                new XElement("HardwareSignatures", (signatures ?? new string[0]).Select(s => new XElement("Signature", s))),
+                new XElement("registrySubkey", registrySubkey));
+
+        /// <summary>An Intel board (or another maker's), a desktop processor and the given PnP devices (hardware id, driver version).</summary>
+        public void Machine(string manufacturer, string product, string processor, params string[] devices)
+        {
+            Wmi(new XElement("Win32_BaseBoard", Instance(("Manufacturer", manufacturer), ("Product", product))),
+                new XElement("Win32_Processor", Instance(("Name", processor))),
+                new XElement("Win32_OperatingSystem", Instance(("ProductType", "1"))),
+                new XElement("Win32_BIOS", Instance(("SMBIOSBIOSVersion", "EBH7710H.86A.0099"))),
+                new XElement("Win32_PnPSignedDriver", devices.Select(d => d.Split('=')).Select(d =>
+                    Instance(("HardWareID", d[0]), ("DriverVersion", d[1]), ("DriverDate", "20120101000000.******+000")))));
+        }
+
+        private static XElement Instance(params (string name, string value)[] properties) =>
+            new XElement("Instance", properties.Select(p => new XAttribute(p.name, p.value)));
+    }
+}
