@@ -34,10 +34,11 @@ public unsafe partial class DiskTraceCPPClass
 	// True when a kernel logger runs whose file is not in the folder of path.
 	public bool otherKernelTracingExists(sbyte* path)
 	{
-		string folder = System.IO.Path.GetDirectoryName(KernelLogger.HostPath(new string(path)));
+		string file = new string(path);
 		bool exists = false;
 		Call(() =>
 		{
+			string folder = System.IO.Path.GetDirectoryName(KernelLogger.HostPath(file));
 			string running = KernelLogger.Query();
 			exists = running != null && System.IO.Path.GetDirectoryName(running) != folder;
 		});
