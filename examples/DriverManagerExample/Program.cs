@@ -66,7 +66,7 @@ namespace DriverManagerExample
         {
             Console.WriteLine($"{title}: {drivers.Count}");
             foreach (var d in drivers)
-                Console.WriteLine($"  [{(d.IsSelectedForDownload ? "x" : " ")}] {d.Type,-9} {d.Driver_Name} {d.Version} ({d.Release_Date:yyyy-MM-dd}), installed {d.Installed_Version ?? "-"}: {d.File_Url}");
+                Console.WriteLine($"  [{(d.IsSelectedForDownload ? "x" : " ")}] {d.Type,-9} {d.Driver_Name} {d.Version} ({d.Release_Date:yyyy-MM-dd}), installed {d.Installed_Version ?? "-"}, device {d.HardwareSignature}: {d.File_Url}");
         }
     }
 }

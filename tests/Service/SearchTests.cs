@@ -100,21 +100,15 @@ namespace Tests.Service
                 _service.Machine("Intel Corporation", "DH77EB", "Intel(R) Core(TM) i5-3470 CPU @ 3.20GHz",
                     Gfx + "&SUBSYS_20368086&REV_09=9.17.10.2932", Gfx2 + "&REV_06=9.18.10.4300", Smbus + "&REV_04=9.3.0.1019", Lan + "&REV_04=99.0.0");
 
-                using (var manager = _service.NewDriverManager())
-                {
-                    manager.AutoDetectDrivers();
+                var output = _service.RunExample();
 
-                    Assert.Equal("This OS", manager.DetectedOperatingSystem);
-                    Assert.True(manager.IsMotherboardIntel);
-                    Assert.Equal(100, manager.DetectedMotherboardId);
-                    Assert.Equal("Intel Desktop Board DH77EB", manager.DetectedMotherboard);
-                    // graphics compares the last number only (2932 < 4229, 4300 > 4229); the
-                    // network driver's package version 20.1.0 counts before its driver version.
-                    Assert.Equal(new[] { "gfx.zip True", "gfx-b.zip False", "SetupChipset.zip True", "lan.exe True" },
-                        manager.AvailableDrivers.Select(d => d.File_Name + " " + d.IsSelectedForDownload));
-                    Assert.Equal(Mirror + "/3/SetupChipset.zip", manager.AvailableDrivers[2].File_Url);
-                    Assert.Equal(new[] { "gfx-old.zip False" }, manager.OlderDrivers.Select(d => d.File_Name + " " + d.IsSelectedForDownload));
-                }
+                Assert.Contains("Automatic search: OS This OS (1), board Intel Desktop Board DH77EB (100), Intel board True", output);
+                // graphics compares the last number only (2932 < 4229, 4300 > 4229); the network
+                // driver's package version 20.1.0 counts before its driver version 99.0.0; the
+                // second SetupChipset.zip is skipped.
+                Assert.Equal(new[] { "x gfx.zip", "- gfx-b.zip", "x SetupChipset.zip", "x lan.exe" }, Listed(output, "Available drivers"));
+                Assert.Contains(", device " + Smbus + ": " + Mirror + "/3/SetupChipset.zip", output);
+                Assert.Equal(new[] { "- gfx-old.zip" }, Listed(output, "Older drivers"));
             }
             finally
             {
@@ -131,13 +125,10 @@ namespace Tests.Service
             _service.Machine("Intel Corporation", "NUC5i5RYB", "Intel(R) Atom(TM) x5-Z8350 CPU @ 1.44GHz",
                 Gfx + "=9.17.10.2932", Smbus + "=9.3.0.1019");
 
-            using (var manager = _service.NewDriverManager())
-            {
-                manager.AutoDetectDrivers();
+            var output = _service.RunExample();
 
-                Assert.Equal(200, manager.DetectedMotherboardId);
-                Assert.Equal(new[] { "gfx.zip" }, manager.AvailableDrivers.Select(d => d.File_Name));
-            }
+            Assert.Contains("board Intel NUC Kit NUC5i5RYK (200)", output);
+            Assert.Equal(new[] { "x gfx.zip" }, Listed(output, "Available drivers"));
         }
 
         [Fact]
@@ -152,15 +143,10 @@ namespace Tests.Service
             _service.Machine("ASUSTeK COMPUTER INC.", "P8H77-M", "Intel(R) Core(TM) i5-3470 CPU @ 3.20GHz",
                 Lan2 + "=12.2.45.0", Gfx + "=9.17.10.2932", Wlan + "=18.0.0", Smbus + "=9.3.0.1019");
 
-            using (var manager = _service.NewDriverManager())
-            {
-                manager.AutoDetectDrivers();
+            var output = _service.RunExample();
 
-                Assert.False(manager.IsMotherboardIntel);
-                Assert.Equal("N/A", manager.DetectedMotherboard);
-                Assert.Equal(new[] { "lan.exe " + Lan2 + " True", "gfx.zip " + Gfx + " True" },
-                    manager.AvailableDrivers.Select(d => d.File_Name + " " + d.HardwareSignature + " " + d.IsSelectedForDownload));
-            }
+            Assert.Contains("board N/A (0), Intel board False", output);
+            Assert.Equal(new[] { "x lan.exe " + Lan2, "x gfx.zip " + Gfx }, Listed(output, "Available drivers", device: true));
         }
 
         [Fact]

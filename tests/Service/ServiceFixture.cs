@@ -31,13 +31,12 @@ namespace Tests.Service
         {
             Directory.CreateDirectory(Path.Combine(CatalogueDir, "files"));
             Directory.CreateDirectory(WmiDir);
-            Environment.SetEnvironmentVariable("WMI_REPOSITORY", WmiDir);
             Start();
         }
 
         public void Start()
         {
-            var root = Path.GetDirectoryName(typeof(ServiceFixture).Assembly.Location);
+            var root = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "stubs", "service", "serve.py")))
                 root = Path.GetDirectoryName(root.TrimEnd('/'));
             _service = Process.Start(new ProcessStartInfo("python3", $"\"{Path.Combine(root, "stubs", "service", "serve.py")}\" \"{CatalogueDir}\" \"{ReceivedDir}\"")
@@ -58,7 +57,6 @@ namespace Tests.Service
         public void Dispose()
         {
             Stop();
-            Environment.SetEnvironmentVariable("WMI_REPOSITORY", null);
             Directory.Delete(Dir, true);
         }
 
@@ -71,6 +69,33 @@ namespace Tests.Service
             manager.DriverManagerSettings.Download_Directory = Path.Combine(Dir, "downloads");
             return manager;
         }
+
+        /// <summary>Runs the example program (examples/DriverManagerExample) with the test's WMI repository; returns what it prints.</summary>
+        public string RunExample(params string[] args)
+        {
+            var start = new ProcessStartInfo("mono", "DriverManagerExample.exe " + string.Join(" ", args))
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory,
+            };
+            start.EnvironmentVariables["WMI_REPOSITORY"] = WmiDir;
+            start.EnvironmentVariables["MONO_IOMAP"] = "all";
+            using (var example = Process.Start(start))
+            {
+                var output = example.StandardOutput.ReadToEnd();
+                example.WaitForExit();
+                Assert.True(example.ExitCode == 0, output);
+                return output;
+            }
+        }
+
+        /// <summary>The drivers the example lists under a title, as "x file" (selected) or "- file", with " device" when asked.</summary>
+        public static string[] Listed(string output, string title, bool device = false) =>
+            output.Split('\n').SkipWhile(l => !l.StartsWith(title + ":")).Skip(1).TakeWhile(l => l.StartsWith("  ["))
+                .Select(l => (l[3] == 'x' ? "x " : "- ") + l.Substring(l.LastIndexOf('/') + 1).Trim() +
+                             (device ? " " + l.Substring(l.IndexOf(", device ") + 9, l.LastIndexOf(": ") - l.IndexOf(", device ") - 9) : ""))
+                .ToArray();
 
         /// <summary>Writes catalogue.xml from its parts (ProductLine, OperatingSystem, IduuVersion, Driver elements).</summary>
         public void Catalogue(params XElement[] parts)
