@@ -214,8 +214,20 @@ namespace Driver_Manager
         public DataReceivedEventArgs(string driver_id, long bytesReceived, long totalBytes)
         {
             driver_ID = driver_id;
+            this.bytesReceived = bytesReceived;
+            totalSize = totalBytes;
             progress = ((double)bytesReceived / totalBytes) * 100;
         }
+
+        /// <summary>
+        /// Gets the bytes received so far.
+        /// </summary>
+        public long bytesReceived { get; }
+
+        /// <summary>
+        /// Gets the total bytes of the driver's file.
+        /// </summary>
+        public long totalSize { get; }
 
         /// <summary>
         /// Gets Driver Id of the currently downloading driver.

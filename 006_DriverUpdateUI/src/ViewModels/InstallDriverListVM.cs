@@ -83,11 +83,11 @@ namespace DriverUpdateUI.ViewModels
         {
             // SingleOrDefault throws if two entries share a DriverId, so ids must be unique in the
             // list. An unknown id still recounts and may re-enable the buttons.
-            var d = InstallDriverListVMs.SingleOrDefault(x => x.DriverId == e.DriverId);
+            var d = InstallDriverListVMs.SingleOrDefault(x => x.DriverId == e.driver_ID);
             if (d != null)
-                switch (e.InstallState)
+                switch (e.stoppedState)
                 {
-                    case InstallCompletedEventArgs.Status.Installed:
+                    case InstallCompletedEventArgs.Status.Success:
                         d.Status = InstallDriverStatus.Installed;
                         break;
 
@@ -95,11 +95,7 @@ namespace DriverUpdateUI.ViewModels
                         d.Status = InstallDriverStatus.Failed;
                         break;
 
-                    case InstallCompletedEventArgs.Status.MissingPrerequisite:
-                        d.Status = InstallDriverStatus.MissingPrerequisite;
-                        break;
-
-                    case InstallCompletedEventArgs.Status.AwaitingRebootYes:
+                    case InstallCompletedEventArgs.Status.AwaitingReboot:
                         d.Status = InstallDriverStatus.AwaitingReboot;
                         break;
 
@@ -124,7 +120,7 @@ namespace DriverUpdateUI.ViewModels
      
         private void DriversDownloadServiceInstallStartedEvent(object sender, InstallStartedEventArgs e)
         {
-            var d = InstallDriverListVMs.SingleOrDefault(x => x.DriverId == e.DriverId);
+            var d = InstallDriverListVMs.SingleOrDefault(x => x.DriverId == e.driver_ID);
             if (d != null)
             {
                 d.Status = InstallDriverStatus.Installing;

@@ -62,7 +62,7 @@ namespace DriverUpdateUI.repository
                     DriverId = record.driverID,
                     FileName = record.fileName,
                     DriverName = record.driverName,
-                    Status = record.installDate != null ? StatusExtensions.GetUIString("DriverDownload:Resources:InstallList_Status_Installed") : StatusExtensions.GetUIString("DriverDownload:Resources:DownloadList_Status_Downloaded"),
+                    Status = record.installDate != null ? StatusExtensions.GetUIString("DriverUpdateUI:Resources:InstallList_Status_Installed") : StatusExtensions.GetUIString("DriverUpdateUI:Resources:DownloadList_Status_Downloaded"),
                     InstallDate = record.installDate,
                     DownloadDate = record.downloadDate,
                     Version = record.driverVersion,

@@ -16,7 +16,7 @@ namespace DriverUpdateUI.ViewModels {
     /// File_Url. The constructor subscribes to the download service's events, and those handlers
     /// can run off the UI thread.
     /// </summary>
-    public class DownloadDriverListVM : NotifyPropertyChangedBase {
+    public class DownloadManagerVM : NotifyPropertyChangedBase {
         private readonly IDriverDownloadInstallService _driversDownloadService;
         private readonly MainpageButtonsVM _mainpageButtonsVM;
         private readonly Action _showInstalls;
@@ -25,7 +25,7 @@ namespace DriverUpdateUI.ViewModels {
         private readonly object _locker = new object();
 
 
-        public DownloadDriverListVM(IAvailableDriversService availableDriversService,
+        public DownloadManagerVM(IAvailableDriversService availableDriversService,
                                     IDriverDownloadInstallService driversDownloadService,
                                     MainpageButtonsVM mainpageButtonsVm, Action showInstalls) {
             DownloadDriverListVMs = new System.Collections.ObjectModel.ObservableCollection<DownloadDriverDetails>();
@@ -48,6 +48,26 @@ namespace DriverUpdateUI.ViewModels {
 
         private void GetDownloadingDrivers() {
             _downloadingDrivers = _availableDriversService.GetDownloadingDrivers();
+        }
+
+        /// <summary>
+        /// Shows the product in the header, as the install screen does, then loads the rows.
+        /// </summary>
+        public void Load(CurrentProduct currentProduct) {
+            AvailableDriversHeaderVM = new AvailableDriversHeaderVM {
+                OperatingSystem = currentProduct.OperatingSystem.Name,
+                OperatingSystemId = currentProduct.OperatingSystem.Id,
+                ShowOptions = false,
+                ImageSource = currentProduct.IsIntelMotherboard ? "Resources/Pictures/IntelBoard.png" : "Resources/Pictures/IntelComponent.png"
+            };
+            if (currentProduct.IsIntelMotherboard) {
+                AvailableDriversHeaderVM.ProductLine = currentProduct.ProductLine.Name;
+                AvailableDriversHeaderVM.ProductName = currentProduct.ProductName.Name;
+                AvailableDriversHeaderVM.ProductLineId = currentProduct.ProductLine.Id;
+                AvailableDriversHeaderVM.ProductNameId = currentProduct.ProductName.Id;
+            }
+            RaisePropertyChanged("AvailableDriversHeaderVM");
+            Load();
         }
 
         public void Load() {
@@ -76,14 +96,6 @@ namespace DriverUpdateUI.ViewModels {
                     };
                     // The last driver's directory wins. With no drivers, the previous value stays.
                     DownloadDirectory = driver.DownloadDirectory;
-                    // Status is already Unavailable here, which turned retry on. These lines
-                    // switch every action off for a download running elsewhere.
-                    if (driver._driverState == Driver.State.EXTERNAL_DOWNLOAD_IN_PROGRESS) {
-                        dpVm.IsSelectable = false;
-                        dpVm.IsToCancel = false;
-                        dpVm.IsToResume = false;
-                        dpVm.IsToTry = false;
-                    }
                     DownloadDriverListVMs.Add(dpVm);
                 }
             }
@@ -108,33 +120,24 @@ namespace DriverUpdateUI.ViewModels {
             // Any state not listed below shows as Queued.
             var dStatus = DownloadDriverStatus.Queued;
             switch (status) {
-                case Driver.State.AUTO_INSTALL_COMPLETED:
-                case Driver.State.MANUAL_INSTALL_COMPLETED:
-                case Driver.State.MANUAL_INSTALL_UNASSESSED:
+                case Driver.State.Downloaded:
                     dStatus = DownloadDriverStatus.Downloaded;
                     break;
-                case Driver.State.DOWNLOADING:
+                case Driver.State.Downloading:
                     dStatus = DownloadDriverStatus.Downloading;
                     break;
-                case Driver.State.DOWNLOAD_METHOD_NONE:
-                case Driver.State.PENDING_DOWNLOAD:
+                case Driver.State.Unstarted:
+                case Driver.State.Queued:
                     dStatus = DownloadDriverStatus.Queued;
                     break;
-                case Driver.State.PAUSED_DOWNLOAD:
+                case Driver.State.Paused:
                     dStatus = DownloadDriverStatus.Paused;
                     break;
-                case Driver.State.CANCELLED_DOWNLOAD:
+                case Driver.State.Cancelled:
                     dStatus = DownloadDriverStatus.Cancelled;
                     break;
-                case Driver.State.DOWNLOAD_FAILED:
-                case Driver.State.DOWNLOAD_FAILED_SERVER_ERROR:
-                    dStatus = DownloadDriverStatus.Failed;
-                    break;
-                case Driver.State.EXTERNAL_DOWNLOAD_IN_PROGRESS:
+                case Driver.State.Unavailable:
                     dStatus = DownloadDriverStatus.Unavailable;
-                    break;
-                case Driver.State.DOWNLOAD_TIMEOUT:
-                    dStatus = DownloadDriverStatus.Timeout;
                     break;
             }
             return dStatus;
@@ -424,13 +427,13 @@ namespace DriverUpdateUI.ViewModels {
             // Any stop state not listed maps to Failed.
             var dStatus = DownloadDriverStatus.Failed;
             switch (e.stoppedState) {
-                case DownloadStoppedEventArgs.Status.DownloadCompleted:
+                case DownloadStoppedEventArgs.Status.Complete:
                     dStatus = DownloadDriverStatus.Downloaded; break;
-                case DownloadStoppedEventArgs.Status.DownloadCancelled:
+                case DownloadStoppedEventArgs.Status.Canceled:
                     dStatus = DownloadDriverStatus.Cancelled; break;
-                case DownloadStoppedEventArgs.Status.DownloadTimeout:
-                    dStatus = DownloadDriverStatus.Timeout; break;
-                case DownloadStoppedEventArgs.Status.DownloadUnavailable:
+                case DownloadStoppedEventArgs.Status.Paused:
+                    dStatus = DownloadDriverStatus.Paused; break;
+                case DownloadStoppedEventArgs.Status.Partial:
                     dStatus = DownloadDriverStatus.Unavailable; break;
                 default:
                     dStatus = DownloadDriverStatus.Failed; break;
@@ -441,7 +444,7 @@ namespace DriverUpdateUI.ViewModels {
         private void GetDriverDownloadProgressHandler(object sender,Driver_Manager.DataReceivedEventArgs e) {
             DownloadDriverDetails dp;
             lock (_DownloadDriverLock) {
-                dp = DownloadDriverListVMs.FirstOrDefault(u => u.DriverId == e.driverID);
+                dp = DownloadDriverListVMs.FirstOrDefault(u => u.DriverId == e.driver_ID);
             }
             lock (_locker) {
                 // Paused rows ignore late progress events, so a paused row is not shown as

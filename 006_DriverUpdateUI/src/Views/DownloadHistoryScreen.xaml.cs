@@ -1,0 +1,13 @@
+namespace DriverUpdateUI
+{
+    ///
+    /// <summary>Interaction logic for DownloadHistoryScreen.xaml</summary>
+    ///
+    public partial class DownloadHistoryScreen
+    {
+        public DownloadHistoryScreen()
+        {
+            InitializeComponent();
+        }
+    }
+}
