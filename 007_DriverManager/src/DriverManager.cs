@@ -1602,7 +1602,7 @@ namespace Driver_Manager
             bool _isComplete = true;
             foreach (var driverInQueue in _driverDownloadQueue)
             {
-                if (Driver.State.Queued == driverInQueue.Value.DriverState ||
+                if (Driver.State.Unstarted == driverInQueue.Value.DriverState || Driver.State.Queued == driverInQueue.Value.DriverState ||
                     Driver.State.Downloading == driverInQueue.Value.DriverState ||
                     Driver.State.Paused == driverInQueue.Value.DriverState ||
                     Driver.State.Installing == driverInQueue.Value.DriverState)
