@@ -24,7 +24,7 @@ namespace Driver_Manager
         /// </summary>
         public static void Log(DriverInfo info, bool success)
         {
-            ErrorReporting.SendError(ToError(info, success), ErrorReportingUrl, ErrorReportingEnabled && !string.IsNullOrEmpty(ErrorReportingUrl));
+            ErrorReporting.SendError(ToError(info, success), ErrorReportingUrl, ErrorReportingEnabled);
         }
 
         /// <summary>
