@@ -22,6 +22,9 @@ namespace IDUUDetection
         /// </summary>
         public static void Initialize(string logDirectory, string sessionName, string fileName)
         {
+            // The window's first start passes its still empty LogDirectory setting: no files then.
+            if (string.IsNullOrEmpty(logDirectory))
+                return;
             Directory.CreateDirectory(logDirectory);
             lock (_lock)
             {
