@@ -1384,6 +1384,8 @@ namespace Driver_Manager
                 {
                     currentDriver.Value.DriverState = Driver.State.Downloaded;
                     DownloadStopped?.Invoke(this, new DownloadStoppedEventArgs(currentDriver.Value.Id, DownloadStoppedEventArgs.Status.Complete, ""));
+                    if (!_driverDownloadQueue.Values.Any(d => d.DriverState == Driver.State.Unstarted || d.DriverState == Driver.State.Queued || d.DriverState == Driver.State.Downloading || d.DriverState == Driver.State.Paused))
+                        AllDownloadsStopped?.Invoke(this);
                 }
                 else if (Driver.State.Unstarted == currentDriver.Value.DriverState)
                 {

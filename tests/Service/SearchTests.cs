@@ -17,6 +17,7 @@ namespace Tests.Service
         public SearchTests(ServiceFixture service)
         {
             _service = service;
+            _service.Reset();
         }
 
         private const string Gfx = @"PCI\VEN_8086&DEV_0152", Gfx2 = @"PCI\VEN_8086&DEV_0412", Smbus = @"PCI\VEN_8086&DEV_1E22",

@@ -14,6 +14,8 @@ namespace Tests.Service
     /// <summary>
     /// Runs the driver download service stand-in (stubs/service/serve.py) on 127.0.0.1:443 over a
     /// catalogue folder that each test writes. test.sh runs these tests under the service's lock.
+    /// Reset gives a test a new history (XDG_CONFIG_HOME) and download folder, and empties the
+    /// service's files and received folder.
     /// </summary>
     public class ServiceFixture : IDisposable
     {
@@ -22,6 +24,9 @@ namespace Tests.Service
         public string CatalogueDir => Path.Combine(Dir, "catalogue");
         public string ReceivedDir => Path.Combine(Dir, "received");
         public string WmiDir => Path.Combine(Dir, "wmi");
+        public string Downloads { get; private set; }
+        public int FileRate;
+        public const string ClassGuid = "{4d36e968-e325-11ce-bfc1-08002be10318}";
         private Process _service;
 
         /// <summary>The major.minor that DriverManager matches against the OS list.</summary>
@@ -29,10 +34,45 @@ namespace Tests.Service
 
         public ServiceFixture()
         {
-            Directory.CreateDirectory(Path.Combine(CatalogueDir, "files"));
             Directory.CreateDirectory(WmiDir);
+            Environment.SetEnvironmentVariable("WMI_REPOSITORY", WmiDir);
             Start();
         }
+
+        public void Reset()
+        {
+            var test = Path.Combine(Dir, Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(test, "config"));
+            Downloads = Path.Combine(test, "downloads");
+            FileRate = 0;
+            foreach (var folder in new[] { Path.Combine(CatalogueDir, "files"), ReceivedDir })
+            {
+                if (Directory.Exists(folder))
+                    Directory.Delete(folder, true);
+                Directory.CreateDirectory(folder);
+            }
+        }
+
+        /// <summary>Path of a URL's file in the catalogue.</summary>
+        public string FileOf(string url)
+        {
+            var path = Path.Combine(CatalogueDir, "files", new Uri(url).AbsolutePath.TrimStart('/'));
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            return path;
+        }
+
+        /// <summary>A package at the URL: the tests' installer (tests/IDUU/Installer) as it is, or as setup.exe in a .zip.</summary>
+        public void Package(string url)
+        {
+            var installer = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Installer.exe");
+            if (!url.EndsWith(".zip"))
+                File.Copy(installer, FileOf(url));
+            else
+                using (var zip = System.IO.Compression.ZipFile.Open(FileOf(url), System.IO.Compression.ZipArchiveMode.Create))
+                    System.IO.Compression.ZipFileExtensions.CreateEntryFromFile(zip, installer, "setup.exe");
+        }
+
+        public string Received(string name) => File.ReadAllText(Path.Combine(ReceivedDir, name));
 
         public void Start()
         {
@@ -81,6 +121,7 @@ namespace Tests.Service
             };
             start.EnvironmentVariables["WMI_REPOSITORY"] = WmiDir;
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
+            start.EnvironmentVariables["XDG_CONFIG_HOME"] = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
             using (var example = Process.Start(start))
             {
                 var output = example.StandardOutput.ReadToEnd();
@@ -100,7 +141,7 @@ namespace Tests.Service
         /// <summary>Writes catalogue.xml from its parts (ProductLine, OperatingSystem, IduuVersion, Driver elements).</summary>
         public void Catalogue(params XElement[] parts)
         {
-            new XElement("Catalogue", parts.Where(p => p.Name != "Driver"),
+            new XElement("Catalogue", new XAttribute("FileRate", FileRate), parts.Where(p => p.Name != "Driver"),
                 new XElement("Drivers", parts.Where(p => p.Name == "Driver"))).Save(Path.Combine(CatalogueDir, "catalogue.xml"));
         }
 
@@ -125,7 +166,7 @@ namespace Tests.Service
 
         /// <summary>A driver node as Driver reads it, for the boards listed (space separated).</summary>
         public static XElement Driver(string boards, string type, string version, string url, bool current = true, bool intelComponent = false,
-                                      int[] os = null, string[] signatures = null, string registrySubkey = null) =>
+                                      int[] os = null, string[] signatures = null, string registrySubkey = @"SOFTWARE\DriverUpdateTests\None", string reboot = "None") =>
             new XElement("Driver", new XAttribute("Boards", boards),
                 new XElement("Driver_Name", type + " driver"),
                 new XElement("Type", type),
@@ -136,6 +177,8 @@ namespace Tests.Service
                 new XElement("File_Url", url),
                 new XElement("Supported_OS_ID", (os ?? new[] { 1 }).Select(i => new XElement("ID", i))),
                 new XElement("HardwareSignatures", (signatures ?? new string[0]).Select(s => new XElement("Signature", s))),
+                new XElement("InstallRebootFlag", reboot),
+                new XElement("DriverClassGUID", ClassGuid),
                 new XElement("registrySubkey", registrySubkey));
 
         /// <summary>An Intel board (or another maker's), a desktop processor and the given PnP devices (hardware id, driver version).</summary>
@@ -146,7 +189,7 @@ namespace Tests.Service
                 new XElement("Win32_OperatingSystem", Instance(("ProductType", "1"))),
                 new XElement("Win32_BIOS", Instance(("SMBIOSBIOSVersion", "EBH7710H.86A.0099"))),
                 new XElement("Win32_PnPSignedDriver", devices.Select(d => d.Split('=')).Select(d =>
-                    Instance(("HardWareID", d[0]), ("DriverVersion", d[1]), ("DriverDate", "20120101000000.******+000")))));
+                    Instance(("HardWareID", d[0]), ("DriverVersion", d[1]), ("DriverDate", "20120101000000.******+000"), ("ClassGuid", ClassGuid)))));
         }
 
         private static XElement Instance(params (string name, string value)[] properties) =>
