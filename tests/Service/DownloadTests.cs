@@ -11,7 +11,7 @@ using static Tests.Service.ServiceFixture;
 namespace Tests.Service
 {
     [Collection("Service"), Trait("Category", "Service")]
-    public class DownloadTests : IDisposable
+    public class DownloadTests
     {
         private readonly ServiceFixture _service;
         private const string Gfx = @"PCI\VEN_8086&DEV_0152", Smbus = @"PCI\VEN_8086&DEV_1E22", Lan = @"PCI\VEN_8086&DEV_1503";
@@ -20,14 +20,7 @@ namespace Tests.Service
         {
             _service = service;
             _service.Reset();
-            Environment.SetEnvironmentVariable("INSTALLER_DEVICE", "none");
             Logger.ErrorReportingEnabled = false;
-        }
-
-        public void Dispose()
-        {
-            Environment.SetEnvironmentVariable("INSTALLER_DEVICE", null);
-            Environment.SetEnvironmentVariable("INSTALLER_VERSION", null);
         }
 
         /// <summary>The download and install events of a driver manager, by file name, in order.</summary>

@@ -144,10 +144,13 @@ namespace Tests.Service
             _service.Machine("ASUSTeK COMPUTER INC.", "P8H77-M", "Intel(R) Core(TM) i5-3470 CPU @ 3.20GHz",
                 Lan2 + "=12.2.45.0", Gfx + "=9.17.10.2932", Wlan + "=18.0.0", Smbus + "=9.3.0.1019");
 
-            var output = _service.RunExample();
+            _service.Package(Mirror + "/5/lan.exe");
+            _service.Package(Mirror + "/1/gfx.zip");
+            var output = _service.RunExample(_service.Downloads);
 
             Assert.Contains("board N/A (0), Intel board False", output);
             Assert.Equal(new[] { "x lan.exe " + Lan2, "x gfx.zip " + Gfx }, Listed(output, "Available drivers", device: true));
+            Assert.Equal(new[] { "gfx.zip", "lan.exe" }, Directory.GetFiles(Path.Combine(_service.Downloads, "Intel Components")).Select(Path.GetFileName).OrderBy(n => n));
         }
 
         [Fact]

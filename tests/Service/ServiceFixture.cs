@@ -14,7 +14,8 @@ namespace Tests.Service
     /// <summary>
     /// Runs the driver download service stand-in (stubs/service/serve.py) on 127.0.0.1:443 over a
     /// catalogue folder that each test writes. test.sh runs these tests under the service's lock.
-    /// Reset gives a test a new history (XDG_CONFIG_HOME) and download folder, and empties the
+    /// Reset gives a test a new history (XDG_CONFIG_HOME) and download folder, an installer that
+    /// changes no device (INSTALLER_DEVICE, see tests/IDUU/Installer), and empties the
     /// service's files and received folder.
     /// </summary>
     public class ServiceFixture : IDisposable
@@ -44,6 +45,8 @@ namespace Tests.Service
             var test = Path.Combine(Dir, Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(test, "config"));
             Downloads = Path.Combine(test, "downloads");
+            Environment.SetEnvironmentVariable("INSTALLER_DEVICE", "none");
+            Environment.SetEnvironmentVariable("INSTALLER_VERSION", null);
             FileRate = 0;
             foreach (var folder in new[] { Path.Combine(CatalogueDir, "files"), ReceivedDir })
             {
