@@ -216,7 +216,7 @@ namespace Tests.Service
         [Fact]
         public void InstallDrivers_InstallsTheQueueInRebootFlagOrderAndStopsAfterAnImmediateReboot()
         {
-            var drivers = new[] { ("imm1", "Immediate"), ("def", "Deferred"), ("none", "None"), ("imm2", "Immediate"), ("left", "None") };
+            var drivers = new[] { ("imm1", "Immediate"), ("def", "Deferred"), ("none", "None"), ("imm2", "Immediate"), ("gone", "None"), ("left", "None") };
             Catalogue(drivers.Select(d => Driver("100", "Chipset", "9.4.0.1027", $"{Mirror}/{d.Item1}/{d.Item1}.exe", signatures: new[] { Smbus }, reboot: d.Item2)).ToArray());
             foreach (var d in drivers)
                 _service.Package($"{Mirror}/{d.Item1}/{d.Item1}.exe");
@@ -227,15 +227,21 @@ namespace Tests.Service
                 var events = new Recorder(manager);
                 manager.DownloadDrivers(ids, _service.Downloads);
                 events.WaitFor("all stopped");
-                manager.DriversToInstallList = ids.Take(4).ToList();
+                // Queued: the downloaded drivers whose files are still there, of those listed.
+                File.Delete(Path.Combine(BoardFolder, "gone.exe"));
+                manager.DriversToInstallList = ids.Take(5).ToList();
                 manager.LoadInstallQueueDrivers();
-                Assert.Equal(4, manager.InstallQueue.Count);
+                Assert.Equal(new[] { "def.exe", "imm1.exe", "imm2.exe", "none.exe" }, manager.InstallQueue.Select(d => d.File_Name).OrderBy(n => n));
 
                 manager.InstallDrivers(ids);
 
-                Assert.Equal(new[] { "install none.exe", "Success none.exe", "install def.exe", "AwaitingReboot def.exe", "install imm1.exe", "AwaitingReboot imm1.exe" },
-                    events.Entries().SkipWhile(e => !e.StartsWith("install")));
-                Assert.Equal(new[] { "def.exe", "imm1.exe", "none.exe" }, manager.InstallQueue.Where(d => d.IsInstalled).Select(d => d.File_Name).OrderBy(n => n));
+                // The two immediate-reboot drivers come last; whichever is first stops the other.
+                var installs = events.Entries().SkipWhile(e => !e.StartsWith("install")).ToArray();
+                Assert.Equal(new[] { "install none.exe", "Success none.exe", "install def.exe", "AwaitingReboot def.exe" }, installs.Take(4));
+                var immediate = installs[4].Substring("install ".Length);
+                Assert.StartsWith("imm", immediate);
+                Assert.Equal(new[] { "install " + immediate, "AwaitingReboot " + immediate }, installs.Skip(4));
+                Assert.Equal(new[] { "def.exe", immediate, "none.exe" }, manager.InstallQueue.Where(d => d.IsInstalled).Select(d => d.File_Name).OrderBy(n => n));
                 Assert.Equal(3, manager.DownloadHistory.Count(r => r.installDate != null));
             }
         }
