@@ -1384,7 +1384,7 @@ namespace Driver_Manager
                 {
                     currentDriver.Value.DriverState = Driver.State.Downloaded;
                     DownloadStopped?.Invoke(this, new DownloadStoppedEventArgs(currentDriver.Value.Id, DownloadStoppedEventArgs.Status.Complete, ""));
-                    if (!_driverDownloadQueue.Values.Any(d => d.DriverState == Driver.State.Unstarted || d.DriverState == Driver.State.Queued || d.DriverState == Driver.State.Downloading || d.DriverState == Driver.State.Paused))
+                    if (IsDownloadQueueFinished())
                         AllDownloadsStopped?.Invoke(this);
                 }
                 else if (Driver.State.Unstarted == currentDriver.Value.DriverState)
@@ -1601,6 +1601,23 @@ namespace Driver_Manager
             }
 
             // Since this method is called after every download event, we can check to see if there are no remaining downloads
+            bool _isComplete = IsDownloadQueueFinished();
+
+            // We are now done with all downloads and can notify of this situation
+            if (_isComplete)
+            {
+                if (driverStoppedData.stoppedState == DownloadStoppedEventArgs.Status.Complete)
+                    _downloadHistory.Save();
+                AllDownloadsStopped?.Invoke(this);
+            }
+
+        }
+
+        /// <summary>
+        /// True when no driver in the download queue is still waiting, downloading, paused or installing.
+        /// </summary>
+        private bool IsDownloadQueueFinished()
+        {
             bool _isComplete = true;
             foreach (var driverInQueue in _driverDownloadQueue)
             {
@@ -1613,15 +1630,7 @@ namespace Driver_Manager
                     break;
                 }
             }
-
-            // We are now done with all downloads and can notify of this situation
-            if (_isComplete)
-            {
-                if (driverStoppedData.stoppedState == DownloadStoppedEventArgs.Status.Complete)
-                    _downloadHistory.Save();
-                AllDownloadsStopped?.Invoke(this);
-            }
-
+            return _isComplete;
         }
         private void DisposeDownloadThread()
         {

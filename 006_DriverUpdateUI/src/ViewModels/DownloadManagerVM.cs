@@ -54,18 +54,7 @@ namespace DriverUpdateUI.ViewModels {
         /// Shows the product in the header, as the install screen does, then loads the rows.
         /// </summary>
         public void Load(CurrentProduct currentProduct) {
-            AvailableDriversHeaderVM = new AvailableDriversHeaderVM {
-                OperatingSystem = currentProduct.OperatingSystem.Name,
-                OperatingSystemId = currentProduct.OperatingSystem.Id,
-                ShowOptions = false,
-                ImageSource = currentProduct.IsIntelMotherboard ? "Resources/Pictures/IntelBoard.png" : "Resources/Pictures/IntelComponent.png"
-            };
-            if (currentProduct.IsIntelMotherboard) {
-                AvailableDriversHeaderVM.ProductLine = currentProduct.ProductLine.Name;
-                AvailableDriversHeaderVM.ProductName = currentProduct.ProductName.Name;
-                AvailableDriversHeaderVM.ProductLineId = currentProduct.ProductLine.Id;
-                AvailableDriversHeaderVM.ProductNameId = currentProduct.ProductName.Id;
-            }
+            AvailableDriversHeaderVM = InstallManagerVM.CreateHeader(currentProduct);
             RaisePropertyChanged("AvailableDriversHeaderVM");
             Load();
         }

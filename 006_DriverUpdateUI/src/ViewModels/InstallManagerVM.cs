@@ -11,11 +11,21 @@ namespace DriverUpdateUI.ViewModels
     {
         public InstallManagerVM(CurrentProduct currentProduct, IDriverDownloadInstallService driversDownloadService, MainpageButtonsVM manMainpageButtonsVm)
         {
+            AvailableDriversHeaderVM = CreateHeader(currentProduct);
+            // Building the list loads the install queue and starts installing straight away.
+            InstallList = new InstallDriverListVM(driversDownloadService,manMainpageButtonsVm);
+        }
+
+        /// <summary>
+        /// The product header of the install and download screens.
+        /// </summary>
+        public static AvailableDriversHeaderVM CreateHeader(CurrentProduct currentProduct)
+        {
             // Only an Intel motherboard shows product line and name in the header. Other products
             // show just the OS and a component image.
             if (currentProduct.IsIntelMotherboard)
             {
-                AvailableDriversHeaderVM = new AvailableDriversHeaderVM
+                return new AvailableDriversHeaderVM
                 {
                     OperatingSystem = currentProduct.OperatingSystem.Name,
                     ShowOptions = false,
@@ -30,7 +40,7 @@ namespace DriverUpdateUI.ViewModels
             }
             else
             {
-                AvailableDriversHeaderVM = new AvailableDriversHeaderVM
+                return new AvailableDriversHeaderVM
                 {
                     OperatingSystem = currentProduct.OperatingSystem.Name,
                     ShowOptions = false,
@@ -38,8 +48,6 @@ namespace DriverUpdateUI.ViewModels
                     OperatingSystemId = currentProduct.OperatingSystem.Id
                 };
             }
-            // Building the list loads the install queue and starts installing straight away.
-            InstallList = new InstallDriverListVM(driversDownloadService,manMainpageButtonsVm);
         }
         public AvailableDriversHeaderVM AvailableDriversHeaderVM { get; set; }
         public InstallDriverListVM InstallList { get; set; }
