@@ -113,9 +113,7 @@ namespace AnalyzerTask
             }
             catch (Exception e)
             {
-                // Uses the field directly, so this throws NullReferenceException if no logger was
-                // ever created through the Logger property.
-                _logger.Log(SvcLogger.LogLevel.WARNING, "Exception in RegisterTask with " + e.Message);
+                Logger.Log(SvcLogger.LogLevel.WARNING, "Exception in RegisterTask with " + e.Message);
                 return taskId;
             }
 
@@ -129,7 +127,7 @@ namespace AnalyzerTask
                         // with the same id is rejected.
                         if (_tasks[task.Id] == task)
                         {
-                            _logger.Log(SvcLogger.LogLevel.WARNING, "Task is already registered.  Ignoring the second registration.  TaskId: " + task.Id);
+                            Logger.Log(SvcLogger.LogLevel.WARNING, "Task is already registered.  Ignoring the second registration.  TaskId: " + task.Id);
                         }
                         else {
                             throw new ArgumentException("Cannot register a task with the same id. TaskId: " + task.Id);
@@ -146,14 +144,14 @@ namespace AnalyzerTask
                     // Unknown dependency ids are accepted at registration and reported only when
                     // the schedule is verified.
                     _tasks[task.Id] = task;
-                    _logger.Log(SvcLogger.LogLevel.DEBUG, "RegisterTask completed. TaskId: " + task.Id);
+                    Logger.Log(SvcLogger.LogLevel.DEBUG, "RegisterTask completed. TaskId: " + task.Id);
                     return task.Id;
                 }
             }
             catch (Exception e)
             {
                 taskId = null;
-                _logger.Log(SvcLogger.LogLevel.WARNING, "Exception in RegisterTask with task " + task.Id + " " + e.Message);
+                Logger.Log(SvcLogger.LogLevel.WARNING, "Exception in RegisterTask with task " + task.Id + " " + e.Message);
 
             }
 
@@ -179,7 +177,7 @@ namespace AnalyzerTask
                 }
             } catch (Exception e)
             {
-                _logger.Log(SvcLogger.LogLevel.WARNING, "Exception in UnregisterTaskById with task " + id + " " + e.Message);
+                Logger.Log(SvcLogger.LogLevel.WARNING, "Exception in UnregisterTaskById with task " + id + " " + e.Message);
             }
 
         }
@@ -296,7 +294,7 @@ namespace AnalyzerTask
                         }
                         catch (Exception e)
                         {
-                            _logger.Log(SvcLogger.LogLevel.WARNING, "Cannot add the task " + t.Id + " execution due to exception on " + e.Message);
+                            Logger.Log(SvcLogger.LogLevel.WARNING, "Cannot add the task " + t.Id + " execution due to exception on " + e.Message);
                         }
                     }
 
@@ -310,18 +308,18 @@ namespace AnalyzerTask
                         }
                         catch (Exception ex)
                         {
-                            _logger.Log(SvcLogger.LogLevel.WARNING, "Cannot start the task execution " + e.Id + " due to exception on " + ex.Message);
+                            Logger.Log(SvcLogger.LogLevel.WARNING, "Cannot start the task execution " + e.Id + " due to exception on " + ex.Message);
                         }
                     }
                 }
             } catch (Exception e)
             {
-                _logger.Log(SvcLogger.LogLevel.ERROR, "Exception in on ScheduleTasks on " + e.Message);
+                Logger.Log(SvcLogger.LogLevel.ERROR, "Exception in on ScheduleTasks on " + e.Message);
             }
         }
 
         /// <summary>
-        /// The timeout argument is not passed on; this waits until every task ends, and a faulted
+        /// Waits until every task ends or the timeout passes; a faulted
         /// or cancelled task surfaces as an AggregateException that is logged.
         /// </summary>
         public void WaitAllTasks(int millisecondstimeout)
@@ -332,10 +330,10 @@ namespace AnalyzerTask
                 // Throws NullReferenceException, caught and logged, if ScheduleTasks was never
                 // called.
                 var taskexecs = _taskExecutions.Values.Select(t => t.TaskExecution);
-                Task.WaitAll(taskexecs.ToArray());
+                Task.WaitAll(taskexecs.ToArray(), millisecondstimeout);
             }catch (Exception e)
             {
-                _logger.Log(SvcLogger.LogLevel.ERROR, "Cannot wait for all the tasks to be completed due to exception on " + e.Message);
+                Logger.Log(SvcLogger.LogLevel.ERROR, "Cannot wait for all the tasks to be completed due to exception on " + e.Message);
             }
         }
 
@@ -359,7 +357,7 @@ namespace AnalyzerTask
                 }
             } catch (Exception e)
             {
-                _logger.Log(SvcLogger.LogLevel.ERROR, "Exception in CancelTaskExecution with task " + id + " on " + e.Message);
+                Logger.Log(SvcLogger.LogLevel.ERROR, "Exception in CancelTaskExecution with task " + id + " on " + e.Message);
             }
         }
 
@@ -387,7 +385,7 @@ namespace AnalyzerTask
             catch (Exception e)
             {
                 isValid = false;
-                _logger.Log(SvcLogger.LogLevel.ERROR, "Exception in VerifySchedule on " + e.Message);
+                Logger.Log(SvcLogger.LogLevel.ERROR, "Exception in VerifySchedule on " + e.Message);
             }
 
             return isValid;

@@ -75,6 +75,22 @@ namespace Tests.AnalyzerTaskTests
         }
 
         [Fact]
+        public void WaitAllTasksReturnsAtItsTimeoutWhileATaskStillRuns()
+        {
+            var release = new ManualResetEventSlim();
+            var blocked = new StepTask("blocked") { Body = () => release.Wait(5000) };
+            Scheduler.RegisterTask(blocked);
+            Scheduler.ScheduleTasks(new AnalyzerTaskExecutionOptions { Logger = _logger });
+
+            Scheduler.WaitAllTasks(300);
+
+            Assert.False(Scheduler.GetTaskExecution("blocked").TaskExecution.IsCompleted);
+            release.Set();
+            Scheduler.WaitAllTasks(10000);
+            Assert.True(Scheduler.GetTaskExecution("blocked").TaskExecution.IsCompleted);
+        }
+
+        [Fact]
         public void AFailedTaskFailsItsDependentsAndACancelledTaskNeverRuns()
         {
             var release = new ManualResetEventSlim();
