@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Linq;
-using System.Windows.Input;
 using DriverUpdateUI.repository;
 
 namespace DriverUpdateUI.ViewModels
@@ -12,17 +10,11 @@ namespace DriverUpdateUI.ViewModels
     /// </summary>
     public class AvailableDriversListVM
     {
-        private readonly IAvailableDriversService _driversDownloadService;
-        private readonly AvailableDriversHeaderVM _availableDriversHeaderVM;
-        private RelayCommand _downloadSelectedCommand;
-
-        public AvailableDriversListVM(List<DriverResult> latestDrivers, IAvailableDriversService availableDriverService, AvailableDriversHeaderVM availableDriversHeaderVM, MainpageButtonsVM mainpageButtonsVM)
+        public AvailableDriversListVM(List<DriverResult> latestDrivers, AvailableDriversHeaderVM availableDriversHeaderVM, MainpageButtonsVM mainpageButtonsVM)
         {
-            _driversDownloadService = availableDriverService;
-            _availableDriversHeaderVM = availableDriversHeaderVM;
             AvailableDriverInfoVMs = new ObservableCollection<AvailableDriverInfoVM>();
 
-            foreach (var driver in _availableDriversHeaderVM.GroupDrivers(latestDrivers, mainpageButtonsVM.IsManualSearch))
+            foreach (var driver in availableDriversHeaderVM.GroupDrivers(latestDrivers, mainpageButtonsVM.IsManualSearch))
             {
                 AvailableDriverInfoVMs.Add(new AvailableDriverInfoVM
                 {
@@ -44,21 +36,5 @@ namespace DriverUpdateUI.ViewModels
         }
 
         public ObservableCollection<AvailableDriverInfoVM> AvailableDriverInfoVMs { get; set; }
-
-        /// <summary>
-        /// Downloads the ticked rows, by file URL, into the header's folder and shows the downloads.
-        /// </summary>
-        public ICommand DownloadSelectedCommand
-        {
-            get
-            {
-                return _downloadSelectedCommand ?? (_downloadSelectedCommand = new RelayCommand(param =>
-                {
-                    var selectedDrivers = AvailableDriverInfoVMs.Where(u => u.IsChecked).Select(x => x.FileURL).ToList();
-                    _driversDownloadService.DownloadSelectedDrivers(selectedDrivers, _availableDriversHeaderVM.DownloadDirectory);
-                    Command.ShowDownloads.Execute(null, null);
-                }));
-            }
-        }
     }
 }

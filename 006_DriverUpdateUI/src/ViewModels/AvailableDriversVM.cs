@@ -27,7 +27,7 @@ namespace DriverUpdateUI.ViewModels
                 directorySelector = directorySelector
             };
             AvailableDriversListVM = new AvailableDriversListVM(results.Drivers.Where(x => x.IsCurrent).ToList(),
-                availableDriversService, AvailableDriversHeaderVM, mainpageButtonsVM);
+                AvailableDriversHeaderVM, mainpageButtonsVM);
             OlderDriversListVM = new OlderDriversListVM(results.Drivers.Where(x => !x.IsCurrent).ToList(),
                 availableDriversService, AvailableDriversHeaderVM, mainpageButtonsVM);
             OlderDriversListVM.SetLatestDrivers(AvailableDriversListVM);

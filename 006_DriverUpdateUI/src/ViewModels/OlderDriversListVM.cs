@@ -144,13 +144,9 @@ namespace DriverUpdateUI.ViewModels
                 {
                     _selectAllCommand = new RelayCommand((param) =>
                     {
-                        // Works on file entries only, not on the row-level IsChecked.
                         foreach (var driverInfoVM in OlderDriverInfoVMs)
                         {
-                            foreach (var fileInfo in driverInfoVM.FileList)
-                            {
-                                fileInfo.IsChecked = true;
-                            }
+                            driverInfoVM.IsChecked = driverInfoVM.IsDownloadable;
                         }
                     }
                         );
@@ -168,13 +164,9 @@ namespace DriverUpdateUI.ViewModels
                 {
                     _clearAllCommand = new RelayCommand((param) =>
                     {
-                        // Same scope as SelectAllCommand: file entries only.
                         foreach (var driverInfoVM in OlderDriverInfoVMs)
                         {
-                            foreach (var fileInfo in driverInfoVM.FileList)
-                            {
-                                fileInfo.IsChecked = false;
-                            }
+                            driverInfoVM.IsChecked = false;
                         }
                     }
                         );
