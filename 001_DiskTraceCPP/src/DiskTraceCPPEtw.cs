@@ -45,7 +45,8 @@ public unsafe partial class DiskTraceCPPClass
 		return exists;
 	}
 
-	// 0 query, 1 stop, 2 flush the running kernel logger.
+	// ControlTrace's codes: 0 query, 1 stop, 3 flush the running kernel logger (2, update, takes
+	// the new file name through controlTraceFilenameUpdate).
 	public void controlTraceStopQueryFlush(int controlCode)
 	{
 		Call(() =>
@@ -54,7 +55,7 @@ public unsafe partial class DiskTraceCPPClass
 			{
 				case 0: KernelLogger.Require(); break;
 				case 1: KernelLogger.Stop(); break;
-				case 2: KernelLogger.Flush(); break;
+				case 3: KernelLogger.Flush(); break;
 				default: throw new ArgumentException("Unknown trace control code " + controlCode);
 			}
 		});

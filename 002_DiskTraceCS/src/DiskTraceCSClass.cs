@@ -19,11 +19,7 @@ namespace DiskTraceCS
 		public const int int_EVENT_TRACE_CONTROL_QUERY = 0;
 		public const int int_EVENT_TRACE_CONTROL_STOP = 1;
 		public const int int_EVENT_TRACE_CONTROL_UPDATE = 2;
-		/// <summary>
-		/// FLUSH shares the value 2 with UPDATE here, so passing either constant to
-		/// ControlTraceStopQueryFlush sends the same code.
-		/// </summary>
-		public const int int_EVENT_TRACE_CONTROL_FLUSH = 2;
+		public const int int_EVENT_TRACE_CONTROL_FLUSH = 3;
 
 		/// <summary>
 		/// Full paths of the tracefiles in analyze; only set by system_stop and
