@@ -150,7 +150,9 @@ namespace DiskTraceCS
 
             if (bin < 0)
             {
-                bin = -bin;
+                // The complement is the index of the first edge above value; the edge below it
+                // holds the count (bin 0 for a value below the first edge).
+                bin = Math.Max(~bin - 1, 0);
             }
 
             if (bin < last_bin)
