@@ -69,9 +69,9 @@ namespace DiskTraceCS
 
             try
             { 
-                // A file that fails to read is deleted and skipped, and the loop carries on with
-                // the remaining files. An SEHException raised here is caught by this inner catch,
-                // not by the outer handler.
+                // A native read failure (SEHException) passes to the outer handler, which moves
+                // that file into the error directory and throws. Any other error deletes the file
+                // and the loop carries on with the remaining files.
                 foreach (String tracefile in tracefiles)
                 {
                     try
@@ -100,6 +100,10 @@ namespace DiskTraceCS
                             }
                         }
                     }
+                    catch (System.Runtime.InteropServices.SEHException)
+                    {
+                        throw;
+                    }
                     catch
                     {
                         System.Console.WriteLine(String.Format("Error Reading {0}, deleting.", tracefile));
@@ -110,6 +114,8 @@ namespace DiskTraceCS
                         }
                     }
                 }
+                // Every file has been read, so no single trace is at fault for a later failure.
+                this.current_tracefile = null;
 
                 // Records must be sorted before the loop, because idle gaps and the sequential
                 // test both compare each record with the one before it.
@@ -397,9 +403,9 @@ namespace DiskTraceCS
         }
 
         /// <summary>
-        /// Moves the trace that failed into the error directory as Error.etl. If the move fails,
-        /// the file is deleted instead. Then throws with the move error text, if any, followed by
-        /// the native error message.
+        /// Moves the trace that failed to read, if any, into the error directory as Error.etl. If
+        /// the move fails, the file is deleted instead. Then throws with the move error text, if
+        /// any, followed by the native error message.
         /// </summary>
         unsafe void DiskTraceCPPExceptionHandler(
             DiskTraceCPPClass  DiskTraceCPP_instance, 
@@ -413,11 +419,14 @@ namespace DiskTraceCS
             //
             try
             {
-                if (!System.IO.Directory.Exists(current_error_directory)) 
-                    System.IO.Directory.CreateDirectory(current_error_directory);
-                // File.Move fails if Error.etl already exists, and that case falls through to
-                // deleting the trace.
-                System.IO.File.Move(current_tracefile, current_error_directory + "\\Error.etl");
+                if (current_tracefile != null)
+                {
+                    if (!System.IO.Directory.Exists(current_error_directory)) 
+                        System.IO.Directory.CreateDirectory(current_error_directory);
+                    // File.Move fails if Error.etl already exists, and that case falls through to
+                    // deleting the trace.
+                    System.IO.File.Move(current_tracefile, current_error_directory + "\\Error.etl");
+                }
             }
             catch(System.Exception myEX)
             {

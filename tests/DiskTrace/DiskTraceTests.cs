@@ -164,17 +164,15 @@ namespace Tests.DiskTraceTests
         [Fact]
         public void StatisticsBinIdleTimesSplitSequentialReadsAndCountQueueDepth()
         {
-            string trace = Path.Combine(_tmp, "rules.etl"), broken = Path.Combine(_tmp, "broken.etl");
+            string trace = Path.Combine(_tmp, "rules.etl");
             File.WriteAllText(trace, "DiskTrace 0\n");
-            File.WriteAllText(broken, "not a trace\n");
             // Read A [50,100]; read B [60,110] overlaps it (queue depth 2) and follows it on disk;
             // write C [1100,1300] after 990 idle; read D [1390,1400] after 90 idle, random.
             Append(trace, $"{T + 100} 50 4096 1048576 read", $"{T + 110} 50 4096 1052672 read", $"{T + 1300} 200 4096 9000000 write", $"{T + 1400} 10 512 0 read");
 
-            var stats = new TraceStatisticsCS(new[] { broken, trace }, "DiskTrace_Statistics.csv", Path.Combine(_tmp, "error"));
+            var stats = new TraceStatisticsCS(new[] { trace }, "DiskTrace_Statistics.csv", Path.Combine(_tmp, "error"));
             var s = stats.allDisksStats;
 
-            Assert.False(File.Exists(broken));
             Assert.Equal(new long[] { 3, 1 }, new long[] { s.readOperations, s.writeOperations });
             Assert.Equal(new[] { 1, 3 }, new[] { s.totalSequentialIos, s.totalRandomIos });
             Assert.Equal(1, s.SequentialTransferSizeCountsPerBin[5]); // 8 sectors
@@ -191,6 +189,22 @@ namespace Tests.DiskTraceTests
                 Assert.Contains("1,3", depths);
                 Assert.Contains("2,1", depths);
             }
+        }
+
+        [Fact]
+        public void AnUnreadableTraceGoesToTheErrorDirectoryAndTheStatisticsFail()
+        {
+            string broken = Path.Combine(_tmp, "broken.etl"), trace = Path.Combine(_tmp, "good.etl"), error = Path.Combine(_tmp, "error");
+            File.WriteAllText(broken, "not a trace\n");
+            File.WriteAllText(trace, "DiskTrace 0\n");
+            Append(trace, $"{T + 100} 50 4096 1048576 read");
+
+            var e = Assert.Throws<DiskTraceCSException>(() => new TraceStatisticsCS(new[] { broken, trace }, "DiskTrace_Statistics.csv", error));
+
+            Assert.Contains("not a kernel trace", e.Message);
+            Assert.Equal("not a trace\n", File.ReadAllText(Path.Combine(error, "Error.etl")));
+            Assert.False(File.Exists(broken));
+            Assert.True(File.Exists(trace));
         }
     }
 }
