@@ -229,8 +229,8 @@ namespace AnalyzerTask
             // Make sure that all the Ids listed in the dependency of the tasks are registered already
             VerifyUnresolvedDependencies();
 
-            // Counts how often each id is depended on, starting at 0 for the first occurrence; ids
-            // with value 0 are depended on exactly once. Tasks nobody depends on never appear.
+            // Counts how often each id is depended on, starting at 0 for the first occurrence. Every
+            // id depended on is a start: each task in a cycle is depended on by the one before it.
             var dependencies = new Dictionary<string, int>();
             lock (_lock)
             {
@@ -250,7 +250,7 @@ namespace AnalyzerTask
                     }
                 }
 
-                var leaves = dependencies.Where(c => c.Value == 0).Select(c => GetTask(c.Key)).ToList();
+                var leaves = dependencies.Select(c => GetTask(c.Key)).ToList();
                 return leaves;
             }
         }
@@ -418,8 +418,8 @@ namespace AnalyzerTask
                 if (_tasks == null)
                     return;
 
-                // The search starts only from tasks returned by GetLeafTasks and walks their
-                // dependency chains.
+                // The search starts from every task returned by GetLeafTasks (every task depended
+                // on) and walks their dependency chains.
                 var leafTasks = GetLeafTasks();
 
                 foreach (var task in leafTasks)

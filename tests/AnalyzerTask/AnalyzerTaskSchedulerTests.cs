@@ -72,6 +72,10 @@ namespace Tests.AnalyzerTaskTests
             Assert.Null(Scheduler.RegisterTask(new StepTask("x")));
             Assert.Equal(2, Scheduler.GetNumOfTasks());
             Assert.Contains("Cannot register a task with the same id. TaskId: x", Log);
+
+            // A third task depending on both tasks of the cycle leaves the cycle found.
+            Scheduler.RegisterTask(new StepTask("z", "x", "y"));
+            Assert.False(Scheduler.VerifySchedule());
         }
 
         [Fact]
