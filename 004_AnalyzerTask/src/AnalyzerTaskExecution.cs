@@ -186,7 +186,10 @@ namespace AnalyzerTask
             {
                 if (disposing)
                 {
-
+                    // The body disposes the token source when it runs; a task never started, or
+                    // cancelled before it started, never runs it.
+                    if (_taskExecution.Status == TaskStatus.Created || _taskExecution.IsCompleted)
+                        _cancelTokenSource.Dispose();
                 }
                 disposed = true;
             }
