@@ -133,6 +133,10 @@ namespace DriverDetection
                     {
                         logger.Log(SvcLogger.LogLevel.WARNING, "Error parsing IDUU driver installation status. Details: " + e + "\nRecords: " + eventRecordDetails);
                     }
+                    finally
+                    {
+                        eventRecord.Dispose();
+                    }
                 }
 
                 // No file is written when nothing parsed, so an empty result leaves no
@@ -172,15 +176,16 @@ namespace DriverDetection
             logger.Log(SvcLogger.LogLevel.INFO, "every query string: " + queryString);
 
             EventLogQuery eventLogQuery = new EventLogQuery(logName, PathType.LogName, queryString);
-            EventLogReader eventLogReader = new EventLogReader(eventLogQuery);
-
-            // initialize the list and fill it with records according to query.
-            EventRecord eventRecord;
-            // ReadEvent returns null once the query results are exhausted. Every record is kept in
-            // memory until the caller finishes with the list.
-            while ((eventRecord = eventLogReader.ReadEvent()) != null)
+            using (EventLogReader eventLogReader = new EventLogReader(eventLogQuery))
             {
-                eventRecords.Add(eventRecord);
+                // initialize the list and fill it with records according to query.
+                EventRecord eventRecord;
+                // ReadEvent returns null once the query results are exhausted. Every record is
+                // kept in memory until the caller finishes with the list and disposes it.
+                while ((eventRecord = eventLogReader.ReadEvent()) != null)
+                {
+                    eventRecords.Add(eventRecord);
+                }
             }
 
             return eventRecords;

@@ -37,7 +37,7 @@ namespace System.Diagnostics.Eventing.Reader
         }
     }
 
-    public class EventRecord
+    public class EventRecord : IDisposable
     {
         public IList<EventProperty> Properties { get; private set; }
 
@@ -45,9 +45,14 @@ namespace System.Diagnostics.Eventing.Reader
         {
             Properties = properties;
         }
+
+        // Windows' record holds a native event handle; here there is nothing to release.
+        public void Dispose()
+        {
+        }
     }
 
-    public class EventLogReader
+    public class EventLogReader : IDisposable
     {
         // One test of the query: System/<Element>[@<Attribute> <op> '<value>'], all joined by "and".
         static readonly Regex Condition = new Regex(@"(\w+)\[@(\w+)\s*(>=|<=|=|>|<)\s*'([^']*)'\]");
@@ -73,6 +78,12 @@ namespace System.Diagnostics.Eventing.Reader
         public EventRecord ReadEvent()
         {
             return _records.Count == 0 ? null : _records.Dequeue();
+        }
+
+        // Windows' reader holds a native query handle; here the unread records are dropped.
+        public void Dispose()
+        {
+            _records.Clear();
         }
 
         static IEnumerable<XElement> Children(XElement parent, string localName)
