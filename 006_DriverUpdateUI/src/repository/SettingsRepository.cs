@@ -11,8 +11,8 @@ namespace DriverUpdateUI.repository
     public class SettingsRepository : ISettingsRepository
     {
         /// <summary>
-        /// Exact culture names. The OS culture becomes the default only on an exact match, so
-        /// "fr-FR" falls back to "en" while "zh-CN" is kept.
+        /// Culture names. The OS culture becomes the default on an exact match, else on its
+        /// language, so "zh-CN" is kept, "fr-FR" gives "fr" and "pt-PT" falls back to "en".
         /// </summary>
         private readonly List<string> _allowedLanguages = new List<string>() { "en", "fr", "de", "es", "it", "pt-BR", "ja", "ru", "ko", "zh-CN", "zh-TW" };
         private readonly DriverManager _driverManager;
@@ -59,6 +59,10 @@ namespace DriverUpdateUI.repository
             if (_allowedLanguages.Contains(cultureInfo.Name))
             {
                 return cultureInfo.Name;
+            }
+            else if (_allowedLanguages.Contains(cultureInfo.TwoLetterISOLanguageName))
+            {
+                return cultureInfo.TwoLetterISOLanguageName;
             }
             else
             {
