@@ -463,9 +463,13 @@ namespace DriverUpdateUI.ViewModels {
         #endregion
 
         private void UpdateDriverDownloadingCount() {
-            // Queued and downloading rows both count toward the main page badge.
-            _mainpageButtonsVM.DownloadCount = DownloadDriverListVMs.Count(u => u.Status == DownloadDriverStatus.Downloading) +
-                                                DownloadDriverListVMs.Count(u => u.Status == DownloadDriverStatus.Queued);
+            // Queued and downloading rows both count toward the main page badge. The rows are
+            // counted under Load's lock, since the progress and stop handlers call this off the UI
+            // thread while Load may be rebuilding them.
+            lock (_DownloadDriverLock) {
+                _mainpageButtonsVM.DownloadCount = DownloadDriverListVMs.Count(u => u.Status == DownloadDriverStatus.Downloading) +
+                                                    DownloadDriverListVMs.Count(u => u.Status == DownloadDriverStatus.Queued);
+            }
         }
 
         #region NonProgressBar Status Display support
