@@ -196,6 +196,12 @@ namespace DriverUpdateUI.ViewModels
                     // The continuation runs however the task ended, including on failure.
                     AllowInstall = true;
                     InstallRunning = false;
+                    // When the install call threw, the drivers it left unfinished are reported as a
+                    // failed install event reports them, which also frees the buttons and the count.
+                    foreach (var driver in driversToDownload.Where(driver => x.IsFaulted && (driver.Status == InstallDriverStatus.Queued || driver.Status == InstallDriverStatus.Installing)))
+                    {
+                        DriversDownloadServiceInstallCompletedEvent(this, new InstallCompletedEventArgs(driver.DriverId, InstallCompletedEventArgs.Status.Failed));
+                    }
                     foreach (var driver in InstallDriverListVMs.Where(driver => driver.Status == InstallDriverStatus.Installed))
                     {
                         // Installed drivers are unchecked so the next install run skips them.
