@@ -339,10 +339,20 @@ namespace DriverUpdateUI
                 newSearchPerformed = true;
                 ShowBusy();
                 // The search runs on a pool thread, and the continuation returns to the UI
-                // context. This requires a call from the UI thread. result.Result rethrows if the
-                // search failed.
+                // context. This requires a call from the UI thread. A search that threw leaves the
+                // busy indicator through ShowSearchFailed.
                 Task.Factory.StartNew(() => _searchService.AutomaticSearch())
-                    .ContinueWith(result => GoToSearchResults(result.Result), TaskScheduler.FromCurrentSynchronizationContext());
+                    .ContinueWith(result =>
+                    {
+                        if (result.IsFaulted)
+                        {
+                            ShowSearchFailed();
+                        }
+                        else
+                        {
+                            GoToSearchResults(result.Result);
+                        }
+                    }, TaskScheduler.FromCurrentSynchronizationContext());
                 // This runs immediately after the search starts, while the busy indicator is still
                 // shown.
                 _mainpageButtonsVm.SetButtonForAutoSearchPage();
@@ -375,9 +385,9 @@ namespace DriverUpdateUI
                 _mainpageButtonsVm.SetButtonVisibilityAllVisible();
                 _mainpageButtonsVm.ManualSearchSelected = true;
                 newSearchPerformed = true;
-                // The view model gets ShowBusy and GoToSearchResults, so a manual search ends on
-                // the same result page as an automatic one.
-                var manualScreen = new ManualSelectionScreen { DataContext = new ManualSearchVM(_searchService, ShowBusy, GoToSearchResults) };
+                // The view model gets ShowBusy, GoToSearchResults and ShowSearchFailed, so a manual
+                // search ends on the same pages as an automatic one.
+                var manualScreen = new ManualSelectionScreen { DataContext = new ManualSearchVM(_searchService, ShowBusy, GoToSearchResults, ShowSearchFailed) };
                 MainContent.Content = manualScreen;
                 MainContent.HorizontalAlignment = HorizontalAlignment.Left;
                 _mainpageButtonsVm.SetButtonForManualSearchPage();
@@ -427,6 +437,17 @@ namespace DriverUpdateUI
         {
             MessageBox.Show(GetLocalizedString("DriverUpdateUI:Resources:Common_NoInternetConnection"),
                     GetLocalizedString("DriverUpdateUI:Resources:Common_NoInternetConnectionCaption"), MessageBoxButton.OK);
+        }
+
+        ///
+        /// <summary>ShowSearchFailed</summary>
+        ///
+        private void ShowSearchFailed()
+        {
+            // A search that threw (e.g. the connection dropped) shows the connection dialog and
+            // leaves the busy indicator for the home screen, which enables the buttons again.
+            ShowConnectionIssueDialog();
+            ShowMain(null, null);
         }
 
         ///

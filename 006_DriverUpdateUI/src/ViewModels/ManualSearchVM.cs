@@ -21,10 +21,11 @@ namespace DriverUpdateUI.ViewModels
         /// <summary>
         /// The product line list is loaded synchronously during construction.
         /// </summary>
-        public ManualSearchVM(SearchService manualSearchService, Action showBusy, Action<SearchResult> goToResult)
+        public ManualSearchVM(SearchService manualSearchService, Action showBusy, Action<SearchResult> goToResult, Action showSearchFailed)
         {
             _searchService = manualSearchService;
             _goToResult = goToResult;
+            _showSearchFailed = showSearchFailed;
             _showBusy = showBusy;
             OSOptions = new ObservableCollection<OperatingSystem>();
             ProductNameOptions = new ObservableCollection<ProductName>();
@@ -42,6 +43,7 @@ namespace DriverUpdateUI.ViewModels
         private readonly ISearchService _searchService;
         private readonly Action _showBusy;
         readonly Action<SearchResult> _goToResult;
+        private readonly Action _showSearchFailed;
         private ProductName _selectedProductName;
         private RelayCommand _searchCommand;
         private ProductLine _selectedProductLine;
@@ -113,7 +115,15 @@ namespace DriverUpdateUI.ViewModels
                                 // The continuation is scheduled on the synchronization context
                                 // captured when the command executes. This puts _goToResult on the
                                 // UI thread, as long as the command is invoked from that thread.
-                                _goToResult(result.Result);
+                                // A search that threw leaves the busy view through _showSearchFailed.
+                                if (result.IsFaulted)
+                                {
+                                    _showSearchFailed();
+                                }
+                                else
+                                {
+                                    _goToResult(result.Result);
+                                }
                             }, TaskScheduler.FromCurrentSynchronizationContext());
                         },
                         (param) => this.SelectedOS != null
