@@ -256,7 +256,8 @@ namespace IDUUInstall
                 driversList.Add(di);
             }
 
-            return driversList.Where(W => W.hwSignature.Contains(hwSignature) && W.DriverClassGUID.Contains(driverClassGUID)).FirstOrDefault();
+            // hwSignature holds one hardware id or several joined by '|'
+            return driversList.Where(W => hwSignature.Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries).Any(s => W.hwSignature.Contains(s)) && W.DriverClassGUID.Contains(driverClassGUID)).FirstOrDefault();
         }
     }
 }

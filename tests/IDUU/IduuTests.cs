@@ -161,6 +161,19 @@ namespace Tests.IDUU
         }
 
         [Fact]
+        public void InstallExe_FindsTheDeviceByAnyOfTheJoinedSignatures()
+        {
+            Installer(Package, "PRO1000.exe", "12.15.22.3");
+            DriverInfo di = Driver("PRO1000.exe");
+            di.hwSignature = @"PCI\VEN_8086&DEV_15B8|" + NetId;
+
+            new IDUUInstall.IDUUInstall().InstallDriver(di, "", "");
+
+            Assert.Equal("12.2.45.0", di.VersionBeforeInstallation);
+            Assert.True(di.IsInstallSuccessful);
+        }
+
+        [Fact]
         public void Install_ThrowsWhenTheInstallerCannotStart()
         {
             File.WriteAllText(Path.Combine(Package, "broken.exe"), "not a program");
