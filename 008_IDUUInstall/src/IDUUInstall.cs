@@ -119,6 +119,12 @@ namespace IDUUInstall
             List<Process> otherProcess = new List<Process>();
 
             installProcess.StartInfo.FileName = di.availablePackagePath + @"\" + di.availablePackageName;
+            // an MSI package is no program: Windows Installer installs it
+            if (di.availablePackageName.EndsWith(".msi", StringComparison.OrdinalIgnoreCase))
+            {
+                installProcess.StartInfo.Arguments = "/i \"" + installProcess.StartInfo.FileName + "\"";
+                installProcess.StartInfo.FileName = Path.Combine(Environment.SystemDirectory, "msiexec.exe");
+            }
             installProcess.StartInfo.UseShellExecute = false;
             installProcess.StartInfo.CreateNoWindow = true;
             installProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
