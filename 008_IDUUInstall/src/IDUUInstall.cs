@@ -53,7 +53,8 @@ namespace IDUUInstall
                 RegistryKey pnpRegKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
                 if (pnpRegKey != null)
                 {
-                    pnpRegKey = pnpRegKey.OpenSubKey(di.registrySubkey, true);
+                    using (RegistryKey baseKey = pnpRegKey)
+                        pnpRegKey = baseKey.OpenSubKey(di.registrySubkey, true);
                 }
 
                 // if we're unable to find the subkey on 32-bit, we will check the subkey on 64-bit
@@ -63,7 +64,8 @@ namespace IDUUInstall
                     pnpRegKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
                     if (pnpRegKey != null)
                     {
-                        pnpRegKey = pnpRegKey.OpenSubKey(di.registrySubkey, true);
+                        using (RegistryKey baseKey = pnpRegKey)
+                            pnpRegKey = baseKey.OpenSubKey(di.registrySubkey, true);
                     }
                 }
 
@@ -94,6 +96,7 @@ namespace IDUUInstall
                 // Write the package version and date to the target regkey again, in case the installer removed/rewrote it:
                 pnpRegKey.SetValue("PackageDate", di.availablePackageDate);
                 pnpRegKey.SetValue("PackageVersion", di.availablePackageVersion);
+                pnpRegKey.Close();
 
                 Trace.TraceInformation("IDUU-Install: Success writing package data.  Exiting.");
 
@@ -140,7 +143,14 @@ namespace IDUUInstall
             ManagementObjectSearcher moSearch = new ManagementObjectSearcher(string.Format("Select * From Win32_Process Where ParentProcessID={0}", installerProcessId));
             foreach (ManagementObject mo in moSearch.Get())
             {
-                otherProcess.Add(Process.GetProcessById(Convert.ToInt32(mo["ProcessID"])));
+                try
+                {
+                    otherProcess.Add(Process.GetProcessById(Convert.ToInt32(mo["ProcessID"])));
+                }
+                catch (ArgumentException)
+                {
+                    // the child process exited after the query
+                }
             }
 
             //Wait till all child process exit 
@@ -151,9 +161,11 @@ namespace IDUUInstall
                     process.WaitForExit();
                 }
                 Trace.TraceInformation("IDUU-Install: Child process exit with ErrorCode = {0}", process.ExitCode);
+                process.Dispose();
             }
 
             Trace.TraceInformation("IDUU-Install: Child processes exit");
+            installProcess.Dispose();
         }
 
         /// <summary>
@@ -203,13 +215,20 @@ namespace IDUUInstall
             installProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
             installProcess.StartInfo.Verb = "runas";
 
-            installProcess.Start();
-            installProcess.WaitForExit();
-
-            // delete the extracted folder
-            if (Directory.Exists(targetpath))
+            try
             {
-                Directory.Delete(targetpath, true);
+                installProcess.Start();
+                installProcess.WaitForExit();
+            }
+            finally
+            {
+                installProcess.Dispose();
+
+                // delete the extracted folder
+                if (Directory.Exists(targetpath))
+                {
+                    Directory.Delete(targetpath, true);
+                }
             }
         }
 
@@ -261,6 +280,8 @@ namespace IDUUInstall
                 di.infFile = drivers["InfName"] != null ? Environment.GetEnvironmentVariable("windir") + "\\Inf\\" + drivers["InfName"].ToString() : String.Empty;
                 driversList.Add(di);
             }
+            collection.Dispose();
+            searcher.Dispose();
 
             // hwSignature holds one hardware id or several joined by '|'
             return driversList.Where(W => hwSignature.Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries).Any(s => W.hwSignature.Contains(s)) && W.DriverClassGUID.Contains(driverClassGUID)).FirstOrDefault();

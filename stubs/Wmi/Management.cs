@@ -30,7 +30,7 @@ namespace System.Management
         public SelectQuery(string className) : base("SELECT * FROM " + className) { }
     }
 
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         private static readonly Regex Wql = new Regex(@"^\s*SELECT\s+\*\s+FROM\s+(\w+)(?:\s+WHERE\s+(\w+)\s*=\s*(?:'([^']*)'|""([^""]*)""|(\S+)))?\s*$", RegexOptions.IgnoreCase);
         private readonly ObjectQuery _query;
@@ -58,6 +58,8 @@ namespace System.Management
             }
             return new ManagementObjectCollection(instances.ToList());
         }
+
+        public void Dispose() { }
     }
 
     public class ManagementClass
@@ -75,7 +77,7 @@ namespace System.Management
         }
     }
 
-    public class ManagementObjectCollection : IEnumerable<ManagementObject>
+    public class ManagementObjectCollection : IEnumerable<ManagementObject>, IDisposable
     {
         private readonly List<ManagementObject> _objects;
 
@@ -89,6 +91,8 @@ namespace System.Management
         public IEnumerator<ManagementObject> GetEnumerator() => _objects.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => _objects.GetEnumerator();
+
+        public void Dispose() { }
     }
 
     public class ManagementObject
