@@ -1316,15 +1316,22 @@ namespace Driver_Manager
                     }
 
                     _drivers[driverID].DownloadDirectory = downloadDirectory;
-                    _driverDownloadQueue.Add(driverID, _drivers[driverID]);
+                    lock (_driverDownloadQueue)
+                        _driverDownloadQueue.Add(driverID, _drivers[driverID]);
                 }
             }
 
             // The first time a driver is queued for download should start the loop. After this point
             // the loop should be managed by this class instance - don't require developer to manage
-            // the thread or understand how to manage one.
-            if (_driverDownloadQueue.Count > 0 && currentNumberOfThreads == 0)
-                ThreadPool.QueueUserWorkItem(new WaitCallback(StartDownloadThread), downloadDirectory);
+            // the thread or understand how to manage one. Drivers queued while all download threads
+            // run make the waiting loop walk the queue again.
+            lock (_currentNumberOfThreadsLock)
+            {
+                if (_driverDownloadQueue.Count > 0 && currentNumberOfThreads < DriverManagerSettings.MaximumDownloadThreads)
+                    ThreadPool.QueueUserWorkItem(new WaitCallback(StartDownloadThread), downloadDirectory);
+                else if (_driverDownloadQueue.Count > 0)
+                    DoesDownloadLoopRestart = true;
+            }
         }
 
         /// <summary>
@@ -1372,7 +1379,11 @@ namespace Driver_Manager
         {
             if (currentNumberOfThreads != 0)
                 Journal.TraceWarning("currentNumberOfThreads is not 0 - " + currentNumberOfThreads);
-            foreach (KeyValuePair<string, Driver> currentDriver in _driverDownloadQueue)
+            // The loop walks a copy: drivers may be queued while it waits for a download thread.
+            List<KeyValuePair<string, Driver>> queuedDrivers;
+            lock (_driverDownloadQueue)
+                queuedDrivers = _driverDownloadQueue.ToList();
+            foreach (KeyValuePair<string, Driver> currentDriver in queuedDrivers)
             {
                 if (DoesDownloadLoopRestart)
                 {
@@ -1417,6 +1428,11 @@ namespace Driver_Manager
                         threadMaxNumLimitEvent.WaitOne();
                     }
                 }
+            }
+            if (DoesDownloadLoopRestart)
+            {
+                DoesDownloadLoopRestart = false;
+                StartDownloadThread(downloadDirectory);
             }
         }
 
@@ -1603,7 +1619,8 @@ namespace Driver_Manager
             // Since this method is called after every download event, we can check to see if there are no remaining downloads
             bool _isComplete = IsDownloadQueueFinished();
 
-            // We are now done with all downloads and can notify of this situation
+            // We are now done with all downloads and can notify of this situation; the history holds
+            // the completed ones whichever way the last download stopped
             if (_isComplete)
             {
                 if (driverStoppedData.stoppedState == DownloadStoppedEventArgs.Status.Complete)
@@ -1619,17 +1636,18 @@ namespace Driver_Manager
         private bool IsDownloadQueueFinished()
         {
             bool _isComplete = true;
-            foreach (var driverInQueue in _driverDownloadQueue)
-            {
-                if (Driver.State.Unstarted == driverInQueue.Value.DriverState || Driver.State.Queued == driverInQueue.Value.DriverState ||
-                    Driver.State.Downloading == driverInQueue.Value.DriverState ||
-                    Driver.State.Paused == driverInQueue.Value.DriverState ||
-                    Driver.State.Installing == driverInQueue.Value.DriverState)
+            lock (_driverDownloadQueue)
+                foreach (var driverInQueue in _driverDownloadQueue)
                 {
-                    _isComplete = false;
-                    break;
+                    if (Driver.State.Unstarted == driverInQueue.Value.DriverState || Driver.State.Queued == driverInQueue.Value.DriverState ||
+                        Driver.State.Downloading == driverInQueue.Value.DriverState ||
+                        Driver.State.Paused == driverInQueue.Value.DriverState ||
+                        Driver.State.Installing == driverInQueue.Value.DriverState)
+                    {
+                        _isComplete = false;
+                        break;
+                    }
                 }
-            }
             return _isComplete;
         }
         private void DisposeDownloadThread()

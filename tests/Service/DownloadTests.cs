@@ -84,6 +84,17 @@ namespace Tests.Service
             return bytes;
         }
 
+        /// <summary>Chipset drivers named a, b, ... whose 150000-byte files the service sends at 200000 bytes a second.</summary>
+        private string[] SlowFiles(params string[] names)
+        {
+            _service.FileRate = 200000;
+            var urls = names.Select(n => $"{Mirror}/{n}/{n}.exe").ToArray();
+            Catalogue(urls.Select(u => Driver("100", "Chipset", "9.4.0.1027", u)).ToArray());
+            foreach (var url in urls)
+                RandomFile(url, 150000);
+            return urls;
+        }
+
         [Fact]
         public void Example_DownloadsTheSelectedDriversIntoTheBoardsFolderAndInstallsThem()
         {
@@ -148,11 +159,7 @@ namespace Tests.Service
         [Fact]
         public void DownloadDrivers_RunsAtMostMaximumDownloadThreadsAtOnce()
         {
-            _service.FileRate = 200000;
-            var urls = new[] { "a", "b", "c", "d" }.Select(n => $"{Mirror}/{n}/{n}.exe").ToArray();
-            Catalogue(urls.Select(u => Driver("100", "Chipset", "9.4.0.1027", u)).ToArray());
-            foreach (var url in urls)
-                RandomFile(url, 150000);
+            var urls = SlowFiles("a", "b", "c", "d");
 
             using (var manager = Searched())
             {
@@ -174,6 +181,32 @@ namespace Tests.Service
                 Assert.Equal(2, most);
                 Assert.Equal(4, events.Entries("Complete ").Length);
                 Assert.Equal("all stopped", events.Entries().Last());
+            }
+        }
+
+        [Fact]
+        public void DriversQueuedWhileOthersDownload_AreDownloadedToo()
+        {
+            var urls = SlowFiles("a", "b", "c", "d", "e");
+
+            using (var manager = Searched())
+            {
+                manager.DriverManagerSettings.MaximumDownloadThreads = 2;
+                var events = new Recorder(manager);
+                // c is queued while the download loop waits for a free thread after starting a and b ...
+                manager.DownloadDrivers(urls.Take(2).ToList(), _service.Downloads);
+                events.WaitFor("progress b.exe");
+                manager.DownloadDrivers(new List<string> { urls[2] }, _service.Downloads);
+                events.WaitFor("all stopped");
+                // ... e while d downloads alone, after the loop's walk.
+                manager.DownloadDrivers(new List<string> { urls[3] }, _service.Downloads);
+                events.WaitFor("progress d.exe");
+                manager.DownloadDrivers(new List<string> { urls[4] }, _service.Downloads);
+                events.WaitFor("all stopped", 2);
+
+                // A new walk of the queue reports the files already downloaded as Complete again.
+                Assert.Equal(new[] { "a.exe", "b.exe", "c.exe", "d.exe", "e.exe" }, events.Entries("Complete ").Select(e => e.Substring(9)).Distinct().OrderBy(n => n));
+                Assert.All(urls, u => Assert.Equal(File.ReadAllBytes(_service.FileOf(u)), File.ReadAllBytes(Path.Combine(BoardFolder, u.Substring(u.LastIndexOf('/') + 1)))));
             }
         }
 
