@@ -1396,7 +1396,10 @@ namespace Driver_Manager
                     currentDriver.Value.DriverState = Driver.State.Downloaded;
                     DownloadStopped?.Invoke(this, new DownloadStoppedEventArgs(currentDriver.Value.Id, DownloadStoppedEventArgs.Status.Complete, ""));
                     if (IsDownloadQueueFinished())
+                    {
+                        _downloadHistory.Save();
                         AllDownloadsStopped?.Invoke(this);
+                    }
                 }
                 else if (Driver.State.Unstarted == currentDriver.Value.DriverState)
                 {
@@ -1623,8 +1626,7 @@ namespace Driver_Manager
             // the completed ones whichever way the last download stopped
             if (_isComplete)
             {
-                if (driverStoppedData.stoppedState == DownloadStoppedEventArgs.Status.Complete)
-                    _downloadHistory.Save();
+                _downloadHistory.Save();
                 AllDownloadsStopped?.Invoke(this);
             }
 

@@ -211,6 +211,27 @@ namespace Tests.Service
         }
 
         [Fact]
+        public void HistoryOfCompletedDownloadsIsSaved_WhenTheLastDownloadToStopFails()
+        {
+            Catalogue(
+                Driver("100", "Chipset", "9.4.0.1027", Mirror + "/3/chipset.exe", signatures: new[] { Smbus }),
+                Driver("100", "Ethernet", "12.0.0", Mirror + "/5/lan.exe", signatures: new[] { Lan }));
+            RandomFile(Mirror + "/3/chipset.exe", 5000);
+            // The service has no lan.exe; one download thread fetches chipset.exe first, then fails on lan.exe.
+
+            using (var manager = Searched())
+            {
+                manager.DriverManagerSettings.MaximumDownloadThreads = 1;
+                var events = new Recorder(manager);
+                manager.DownloadDrivers(new List<string> { Mirror + "/3/chipset.exe", Mirror + "/5/lan.exe" }, _service.Downloads);
+                events.WaitFor("all stopped");
+
+                Assert.Equal(new[] { "Complete chipset.exe", "Partial lan.exe", "all stopped" }, events.Entries().Where(e => !e.StartsWith("progress")));
+                Assert.Equal(new[] { "chipset.exe" }, new DriverManagerHistory().GetDownloadHistory().Select(r => r.fileName));
+            }
+        }
+
+        [Fact]
         public void PauseResumesWithARangeRequest_StopCancels_RetryFetchesAgain()
         {
             _service.FileRate = 100000;
