@@ -883,10 +883,11 @@ namespace Driver_Manager
 
                 var client = new WebClient();
                 Driver.AddUserAgentToWebClient(ref client);
+                Stream stream = null;
 
                 try
                 {
-                    var stream = client.OpenRead(urlPath);
+                    stream = client.OpenRead(urlPath);
                     var xmlDoc = new XmlDocument();
                     xmlDoc.XmlResolver = null;
                     xmlDoc.Load(stream);
@@ -907,6 +908,12 @@ namespace Driver_Manager
                 catch (Exception ex)
                 {
                     Journal.TraceError(ex.ToString());
+                    throw;
+                }
+                finally
+                {
+                    stream?.Close();
+                    client.Dispose();
                 }
             }
             Journal.TraceInformation($"Motherboard Name = {this._motherboard.Name}, Motherboard Id = {this._motherboard.Id}");
