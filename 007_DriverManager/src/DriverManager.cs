@@ -299,14 +299,14 @@ namespace Driver_Manager
         /// <summary>
         /// Gets a list of Drivers, which contains information about the drivers that were detected as installed from the system
         /// or just a collection of drivers that were manually selected for various OS and host environments.
-        /// This will return null or an empty list if no drivers are detected or if no drivers were selected using a driver search of any kind.
+        /// This will return an empty list if no drivers are queued for install (see LoadInstallQueueDrivers), whatever a later search found.
         /// </summary>
         public List<Driver> InstallQueue
         {
             get
             {
                 List<Driver> _Drivers = new List<Driver>();
-                if (_drivers.Count > 0)
+                if (_driverInstallQueue.Count > 0)
                     foreach (KeyValuePair<string, Driver> driver in _driverInstallQueue)
                     {
                         _Drivers.Add(driver.Value);
