@@ -1507,7 +1507,7 @@ namespace Driver_Manager
         /// <param name="driverID">String driver ID to target a download device for processing a Pause command.</param>
         public void PauseDownload(string driverID)
         {
-            if ("" == driverID)
+            if (string.IsNullOrEmpty(driverID))
             {
                 foreach (KeyValuePair<string, Driver> driver in _driverDownloadQueue)
                 {
@@ -1535,7 +1535,7 @@ namespace Driver_Manager
                 }
             }
             // Pass in an empty or null string to resume all drivers that are paused
-            if ("" == driverID)
+            if (string.IsNullOrEmpty(driverID))
             {
                 foreach (KeyValuePair<string, Driver> driver in _driverDownloadQueue)
                 {
@@ -1556,7 +1556,7 @@ namespace Driver_Manager
         /// <param name="driverID">String driver ID to target a download device for processing a Stop command.</param>
         public void StopDownload(string driverID)
         {
-            if ("" == driverID)
+            if (string.IsNullOrEmpty(driverID))
             {
                 foreach (KeyValuePair<string, Driver> driver in _driverDownloadQueue)
                 {
