@@ -299,14 +299,14 @@ namespace Driver_Manager
         /// <summary>
         /// Gets a list of Drivers, which contains information about the drivers that were detected as installed from the system
         /// or just a collection of drivers that were manually selected for various OS and host environments.
-        /// This will return null or an empty list if no drivers are detected or if no drivers were selected using a driver search of any kind.
+        /// This will return an empty list if no drivers are queued for install (see LoadInstallQueueDrivers), whatever a later search found.
         /// </summary>
         public List<Driver> InstallQueue
         {
             get
             {
                 List<Driver> _Drivers = new List<Driver>();
-                if (_drivers.Count > 0)
+                if (_driverInstallQueue.Count > 0)
                     foreach (KeyValuePair<string, Driver> driver in _driverInstallQueue)
                     {
                         _Drivers.Add(driver.Value);
@@ -883,10 +883,11 @@ namespace Driver_Manager
 
                 var client = new WebClient();
                 Driver.AddUserAgentToWebClient(ref client);
+                Stream stream = null;
 
                 try
                 {
-                    var stream = client.OpenRead(urlPath);
+                    stream = client.OpenRead(urlPath);
                     var xmlDoc = new XmlDocument();
                     xmlDoc.XmlResolver = null;
                     xmlDoc.Load(stream);
@@ -907,6 +908,12 @@ namespace Driver_Manager
                 catch (Exception ex)
                 {
                     Journal.TraceError(ex.ToString());
+                    throw;
+                }
+                finally
+                {
+                    stream?.Close();
+                    client.Dispose();
                 }
             }
             Journal.TraceInformation($"Motherboard Name = {this._motherboard.Name}, Motherboard Id = {this._motherboard.Id}");
@@ -1316,15 +1323,22 @@ namespace Driver_Manager
                     }
 
                     _drivers[driverID].DownloadDirectory = downloadDirectory;
-                    _driverDownloadQueue.Add(driverID, _drivers[driverID]);
+                    lock (_driverDownloadQueue)
+                        _driverDownloadQueue.Add(driverID, _drivers[driverID]);
                 }
             }
 
             // The first time a driver is queued for download should start the loop. After this point
             // the loop should be managed by this class instance - don't require developer to manage
-            // the thread or understand how to manage one.
-            if (_driverDownloadQueue.Count > 0 && currentNumberOfThreads == 0)
-                ThreadPool.QueueUserWorkItem(new WaitCallback(StartDownloadThread), downloadDirectory);
+            // the thread or understand how to manage one. Drivers queued while all download threads
+            // run make the waiting loop walk the queue again.
+            lock (_currentNumberOfThreadsLock)
+            {
+                if (_driverDownloadQueue.Count > 0 && currentNumberOfThreads < DriverManagerSettings.MaximumDownloadThreads)
+                    ThreadPool.QueueUserWorkItem(new WaitCallback(StartDownloadThread), downloadDirectory);
+                else if (_driverDownloadQueue.Count > 0)
+                    DoesDownloadLoopRestart = true;
+            }
         }
 
         /// <summary>
@@ -1372,7 +1386,11 @@ namespace Driver_Manager
         {
             if (currentNumberOfThreads != 0)
                 Journal.TraceWarning("currentNumberOfThreads is not 0 - " + currentNumberOfThreads);
-            foreach (KeyValuePair<string, Driver> currentDriver in _driverDownloadQueue)
+            // The loop walks a copy: drivers may be queued while it waits for a download thread.
+            List<KeyValuePair<string, Driver>> queuedDrivers;
+            lock (_driverDownloadQueue)
+                queuedDrivers = _driverDownloadQueue.ToList();
+            foreach (KeyValuePair<string, Driver> currentDriver in queuedDrivers)
             {
                 if (DoesDownloadLoopRestart)
                 {
@@ -1385,7 +1403,10 @@ namespace Driver_Manager
                     currentDriver.Value.DriverState = Driver.State.Downloaded;
                     DownloadStopped?.Invoke(this, new DownloadStoppedEventArgs(currentDriver.Value.Id, DownloadStoppedEventArgs.Status.Complete, ""));
                     if (IsDownloadQueueFinished())
+                    {
+                        _downloadHistory.Save();
                         AllDownloadsStopped?.Invoke(this);
+                    }
                 }
                 else if (Driver.State.Unstarted == currentDriver.Value.DriverState)
                 {
@@ -1417,6 +1438,11 @@ namespace Driver_Manager
                         threadMaxNumLimitEvent.WaitOne();
                     }
                 }
+            }
+            if (DoesDownloadLoopRestart)
+            {
+                DoesDownloadLoopRestart = false;
+                StartDownloadThread(downloadDirectory);
             }
         }
 
@@ -1481,7 +1507,7 @@ namespace Driver_Manager
         /// <param name="driverID">String driver ID to target a download device for processing a Pause command.</param>
         public void PauseDownload(string driverID)
         {
-            if ("" == driverID)
+            if (string.IsNullOrEmpty(driverID))
             {
                 foreach (KeyValuePair<string, Driver> driver in _driverDownloadQueue)
                 {
@@ -1509,7 +1535,7 @@ namespace Driver_Manager
                 }
             }
             // Pass in an empty or null string to resume all drivers that are paused
-            if ("" == driverID)
+            if (string.IsNullOrEmpty(driverID))
             {
                 foreach (KeyValuePair<string, Driver> driver in _driverDownloadQueue)
                 {
@@ -1530,7 +1556,7 @@ namespace Driver_Manager
         /// <param name="driverID">String driver ID to target a download device for processing a Stop command.</param>
         public void StopDownload(string driverID)
         {
-            if ("" == driverID)
+            if (string.IsNullOrEmpty(driverID))
             {
                 foreach (KeyValuePair<string, Driver> driver in _driverDownloadQueue)
                 {
@@ -1603,11 +1629,11 @@ namespace Driver_Manager
             // Since this method is called after every download event, we can check to see if there are no remaining downloads
             bool _isComplete = IsDownloadQueueFinished();
 
-            // We are now done with all downloads and can notify of this situation
+            // We are now done with all downloads and can notify of this situation; the history holds
+            // the completed ones whichever way the last download stopped
             if (_isComplete)
             {
-                if (driverStoppedData.stoppedState == DownloadStoppedEventArgs.Status.Complete)
-                    _downloadHistory.Save();
+                _downloadHistory.Save();
                 AllDownloadsStopped?.Invoke(this);
             }
 
@@ -1619,17 +1645,18 @@ namespace Driver_Manager
         private bool IsDownloadQueueFinished()
         {
             bool _isComplete = true;
-            foreach (var driverInQueue in _driverDownloadQueue)
-            {
-                if (Driver.State.Unstarted == driverInQueue.Value.DriverState || Driver.State.Queued == driverInQueue.Value.DriverState ||
-                    Driver.State.Downloading == driverInQueue.Value.DriverState ||
-                    Driver.State.Paused == driverInQueue.Value.DriverState ||
-                    Driver.State.Installing == driverInQueue.Value.DriverState)
+            lock (_driverDownloadQueue)
+                foreach (var driverInQueue in _driverDownloadQueue)
                 {
-                    _isComplete = false;
-                    break;
+                    if (Driver.State.Unstarted == driverInQueue.Value.DriverState || Driver.State.Queued == driverInQueue.Value.DriverState ||
+                        Driver.State.Downloading == driverInQueue.Value.DriverState ||
+                        Driver.State.Paused == driverInQueue.Value.DriverState ||
+                        Driver.State.Installing == driverInQueue.Value.DriverState)
+                    {
+                        _isComplete = false;
+                        break;
+                    }
                 }
-            }
             return _isComplete;
         }
         private void DisposeDownloadThread()
