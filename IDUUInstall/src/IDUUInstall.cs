@@ -209,7 +209,7 @@ namespace IDUUInstall
 
             installProcess.StartInfo.UseShellExecute = false;
             installProcess.StartInfo.Arguments = installProcess.StartInfo.Arguments.Replace(@"%IDUULOGFILEFOLDER%", di.logFileDirectory);
-            Trace.TraceInformation("IDUU-Install: Command line parameters: " + installProcess.StartInfo.Arguments.ToString());
+            Trace.TraceInformation("IDUU-Install: Command line parameters: " + installProcess.StartInfo.Arguments);
 
             installProcess.StartInfo.CreateNoWindow = true;
             installProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
