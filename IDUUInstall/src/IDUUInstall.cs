@@ -268,23 +268,23 @@ namespace IDUUInstall
             ManagementObjectSearcher searcher = new ManagementObjectSearcher(new SelectQuery("Win32_PnPSignedDriver"));
             ManagementObjectCollection collection = searcher.Get();
             DriverInfo di;
-            foreach (ManagementObject drivers in collection)
+            foreach (ManagementObject driver in collection)
             {
                 di = new DriverInfo();
-                di.currentDriverDescription = drivers["DriverName"] != null ? drivers["DriverName"].ToString() : String.Empty;
-                di.currentDriverDate = drivers["DriverDate"] != null ? drivers["DriverDate"].ToString() : String.Empty;
-                di.currentDriverVersion = drivers["DriverVersion"] != null ? drivers["DriverVersion"].ToString() : String.Empty;
-                di.hwSignature = drivers["HardWareID"] != null ? drivers["HardWareID"].ToString() : string.Empty;
-                di.DriverClassGUID = drivers["ClassGuid"] != null ? drivers["ClassGuid"].ToString() : String.Empty;
-                di.currentDriverManufacturer = drivers["Manufacturer"] != null ? drivers["Manufacturer"].ToString() : String.Empty;
-                di.infFile = drivers["InfName"] != null ? Environment.GetEnvironmentVariable("windir") + "\\Inf\\" + drivers["InfName"].ToString() : String.Empty;
+                di.currentDriverDescription = driver["DriverName"] != null ? driver["DriverName"].ToString() : String.Empty;
+                di.currentDriverDate = driver["DriverDate"] != null ? driver["DriverDate"].ToString() : String.Empty;
+                di.currentDriverVersion = driver["DriverVersion"] != null ? driver["DriverVersion"].ToString() : String.Empty;
+                di.hwSignature = driver["HardWareID"] != null ? driver["HardWareID"].ToString() : string.Empty;
+                di.DriverClassGUID = driver["ClassGuid"] != null ? driver["ClassGuid"].ToString() : String.Empty;
+                di.currentDriverManufacturer = driver["Manufacturer"] != null ? driver["Manufacturer"].ToString() : String.Empty;
+                di.infFile = driver["InfName"] != null ? Environment.GetEnvironmentVariable("windir") + "\\Inf\\" + driver["InfName"].ToString() : String.Empty;
                 driversList.Add(di);
             }
             collection.Dispose();
             searcher.Dispose();
 
             // hwSignature holds one hardware id or several joined by '|'
-            return driversList.Where(W => hwSignature.Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries).Any(s => W.hwSignature.Contains(s)) && W.DriverClassGUID.Contains(driverClassGUID)).FirstOrDefault();
+            return driversList.Where(driver => hwSignature.Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries).Any(s => driver.hwSignature.Contains(s)) && driver.DriverClassGUID.Contains(driverClassGUID)).FirstOrDefault();
         }
     }
 }
