@@ -76,8 +76,7 @@ namespace AnalyzerTask
                 taskExecutionDependencies.Add(AnalyzerTaskScheduler.Instance.GetTaskExecution(d));
             }
 
-            var x = taskExecutionDependencies.Select(t => t._taskExecution);
-            return x;
+            return taskExecutionDependencies.Select(t => t._taskExecution);
         }
 
         public void StartTaskEx()
@@ -137,7 +136,7 @@ namespace AnalyzerTask
         {
             // Disposes the token source when the body exits, so TryCancelTaskExecution afterwards
             // hits ObjectDisposedException and only logs it.
-            using (var resourceFreeingTcs = cancelTokenSource)
+            using (cancelTokenSource)
             {
                 ThrowIfCanceled(cancelTokenSource);
                 try
