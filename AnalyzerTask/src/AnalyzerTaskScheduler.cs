@@ -250,8 +250,7 @@ namespace AnalyzerTask
                     }
                 }
 
-                var leaves = dependencies.Select(c => GetTask(c.Key)).ToList();
-                return leaves;
+                return dependencies.Select(c => GetTask(c.Key)).ToList();
             }
         }
 
@@ -266,8 +265,7 @@ namespace AnalyzerTask
             VerifyUnresolvedDependencies();
 
             // Tasks with no dependencies; they can run first.
-            var roots = _tasks.Values.Where(t => (t.Dependencies == null || t.Dependencies.Count() == 0)).ToList();
-            return roots;
+            return _tasks.Values.Where(t => (t.Dependencies == null || t.Dependencies.Count() == 0)).ToList();
         }
 
         public void ScheduleTasks(AnalyzerTaskExecutionOptions options)
