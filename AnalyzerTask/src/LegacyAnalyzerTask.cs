@@ -70,9 +70,9 @@ namespace AnalyzerTask
 
 
                 // Print out the analysis log.
-                var losg = Path.Combine(outPath, "log.txt");
+                var logPath = Path.Combine(outPath, "log.txt");
                 // false overwrites any log.txt left by an earlier run.
-                using (StreamWriter streamWriter = new StreamWriter(losg, false))
+                using (StreamWriter streamWriter = new StreamWriter(logPath, false))
                 {
                     foreach (string message in Analyzer.globalData.messages)
                     {
