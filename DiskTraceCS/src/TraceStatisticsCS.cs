@@ -140,7 +140,7 @@ namespace DiskTraceCS
 
                     IoType lastIoType      = IoType.None;
 
-                    Int64 temp             = 0;
+                    Int64 transferSectors  = 0;
                     int bin                = 0;
                     Int64 idleTime         = 0;
                     Int64 firstIoCompleted = DiskTraceCPP.getFirstRecord_Timestamp();
@@ -194,21 +194,21 @@ namespace DiskTraceCS
                         // the Trace Engine field "TransferSize" by 512 to get it in "Sectors".
                         // Note that we sum the size of writes separately from reads.
                         //
-                        temp                      = DiskTraceCPP.getFirstRecord_TransferSize() / BYTES_PER_SECTOR;
+                        transferSectors           = DiskTraceCPP.getFirstRecord_TransferSize() / BYTES_PER_SECTOR;
 
                         var ioType                = (IoType)DiskTraceCPP.getFirstRecord_IOType();
 
-                        var randomTransferSizeBin = SearchArray(this.allDisksStats.RandomTransferSizeBinMinimumsInSectors, temp);
+                        var randomTransferSizeBin = SearchArray(this.allDisksStats.RandomTransferSizeBinMinimumsInSectors, transferSectors);
                         var thisSeekStart         = DiskTraceCPP.getFirstRecord_ByteOffset() / BYTES_PER_SECTOR;
 
                         qd.ProcessRecord(thisIoStart, thisIoEnd);
-                        lbaRange.ProcessRecord(thisSeekStart, temp);
+                        lbaRange.ProcessRecord(thisSeekStart, transferSectors);
 
                         switch (ioType)
                         {
                             case IoType.Read:
                                 readOperations++;
-                                dataSectorsRead += temp;
+                                dataSectorsRead += transferSectors;
 
                                 // Sequential means this IO starts on the sector right after the
                                 // previous IO's last sector, whatever type that IO was. The first
@@ -224,15 +224,15 @@ namespace DiskTraceCS
                                     this.allDisksStats.RandomTransferSizeCountsPerBin[randomTransferSizeBin]++;
                                 }
 
-                                bin = SearchArray(this.allDisksStats.TransferSizeBinMinimumsInSectors, temp);
+                                bin = SearchArray(this.allDisksStats.TransferSizeBinMinimumsInSectors, transferSectors);
                                 this.allDisksStats.TransferSizeCountsPerBin[bin] = this.allDisksStats.TransferSizeCountsPerBin[bin] + 1;
-                                this.allDisksStats.TransferSizeSummedPerBin[bin] = this.allDisksStats.TransferSizeSummedPerBin[bin] + temp;
+                                this.allDisksStats.TransferSizeSummedPerBin[bin] = this.allDisksStats.TransferSizeSummedPerBin[bin] + transferSectors;
 
                                 break;
 
                             case IoType.Write:
                                 writeOperations++;
-                                dataSectorsWritten += temp;
+                                dataSectorsWritten += transferSectors;
 
                                 if ((thisSeekStart - currentSeekLbaEnd) == 1)
                                 {
@@ -243,9 +243,9 @@ namespace DiskTraceCS
                                     totalRandomIos++;
                                 }
 
-                                bin = SearchArray(this.allDisksStats.TransferSizeBinMinimumsInSectors, temp);
+                                bin = SearchArray(this.allDisksStats.TransferSizeBinMinimumsInSectors, transferSectors);
                                 this.allDisksStats.TransferSizeCountsPerBin[bin] = this.allDisksStats.TransferSizeCountsPerBin[bin] + 1;
-                                this.allDisksStats.TransferSizeSummedPerBin[bin] = this.allDisksStats.TransferSizeSummedPerBin[bin] + temp;
+                                this.allDisksStats.TransferSizeSummedPerBin[bin] = this.allDisksStats.TransferSizeSummedPerBin[bin] + transferSectors;
 
                                 break;
 
@@ -259,7 +259,7 @@ namespace DiskTraceCS
                         currentSeekLbaStart = thisSeekStart;
                         // For a 0-sector IO, such as a flush, the end becomes start - 1, so a next
                         // IO at the same offset counts as sequential.
-                        currentSeekLbaEnd   = thisSeekStart + temp - 1;
+                        currentSeekLbaEnd   = thisSeekStart + transferSectors - 1;
                         lastIoType          = ioType;
                         lastIoStart         = thisIoStart;
                     }
