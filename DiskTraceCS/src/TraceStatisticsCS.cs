@@ -126,7 +126,7 @@ namespace DiskTraceCS
                     //
                     // Prepare the variables we'll use to process the records.
                     //
-                    Int64 diskBusyTimeInMicroseconds = 0;
+                    Int64 totalIdleTimeMicroseconds  = 0;
                     Int64 dataSectorsRead            = 0;
                     Int64 dataSectorsWritten         = 0;
                     Int64 readOperations             = 0;
@@ -173,9 +173,8 @@ namespace DiskTraceCS
                         if (firstIoEnd < thisIoStart)
                         {
                             idleTime                       = thisIoStart - firstIoEnd;
-                            // This total holds idle time despite its name; it is subtracted from
-                            // elapsed time further down.
-                            diskBusyTimeInMicroseconds += idleTime;
+                            // This total is subtracted from elapsed time further down.
+                            totalIdleTimeMicroseconds += idleTime;
 
                             firstIoEnd                     = thisIoEnd;
 
@@ -268,7 +267,7 @@ namespace DiskTraceCS
                     Int64 elapsedTimeInMicroseconds        = endTimeInMicroseconds - startTimeInMicroseconds;
                     // Busy time = elapsed time - idle time. For example, a 10,000-microsecond span
                     // with 4,000 microseconds idle gives 6,000 busy.
-                    Int64 qdDiskBusyTime                   = elapsedTimeInMicroseconds - diskBusyTimeInMicroseconds;
+                    Int64 qdDiskBusyTime                   = elapsedTimeInMicroseconds - totalIdleTimeMicroseconds;
                     Int64 bytesRead                        = BYTES_PER_SECTOR * dataSectorsRead;
                     Int64 bytesWritten                     = BYTES_PER_SECTOR * dataSectorsWritten;
 
