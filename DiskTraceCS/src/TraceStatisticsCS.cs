@@ -148,7 +148,7 @@ namespace DiskTraceCS
                     // Start time = completion timestamp minus transfer duration. For example, 1000
                     // completed after a 200-microsecond transfer gives a start of 800.
                     Int64 firstIoStart                        = firstIoCompleted - firstIoTransferDurationMicroseconds;
-                    Int64 firstIoEnd                          =  firstIoCompleted;
+                    Int64 latestIoEnd                         =  firstIoCompleted;
                     Int64 startTimeInMicroseconds             = firstIoStart;
 
                     //
@@ -167,25 +167,25 @@ namespace DiskTraceCS
                         Int64 thisIoEnd                    = DiskTraceCPP.getFirstRecord_Timestamp();
                         Int64 thisIoStart                  = thisIoEnd - DiskTraceCPP.getFirstRecord_TransferDuration();
 
-                        // firstIoEnd is the latest completion seen so far. A gap counts only when
+                        // latestIoEnd is the latest completion seen so far. A gap counts only when
                         // this IO starts after every earlier IO has finished, so overlapping IOs
                         // add no idle time.
-                        if (firstIoEnd < thisIoStart)
+                        if (latestIoEnd < thisIoStart)
                         {
-                            idleTime                       = thisIoStart - firstIoEnd;
+                            idleTime                       = thisIoStart - latestIoEnd;
                             // This total is subtracted from elapsed time further down.
                             totalIdleTimeMicroseconds += idleTime;
 
-                            firstIoEnd                     = thisIoEnd;
+                            latestIoEnd                    = thisIoEnd;
 
                             var idleTimeBin                = SearchArray(this.allDisksStats.IdleTimeBinMinimumsInMicroseconds, idleTime);
                             this.allDisksStats.IdleTimeCountsPerBin[idleTimeBin]++;
                             this.allDisksStats.IdleTimeSummedPerBin[idleTimeBin] = this.allDisksStats.IdleTimeSummedPerBin[idleTimeBin] + idleTime;
                         }
 
-                        if (firstIoEnd < thisIoEnd)
+                        if (latestIoEnd < thisIoEnd)
                         {
-                            firstIoEnd = thisIoEnd;
+                            latestIoEnd = thisIoEnd;
                         }
 
                         //
@@ -263,7 +263,7 @@ namespace DiskTraceCS
                         lastIoStart         = thisIoStart;
                     }
 
-                    Int64 endTimeInMicroseconds            = firstIoEnd;
+                    Int64 endTimeInMicroseconds            = latestIoEnd;
                     Int64 elapsedTimeInMicroseconds        = endTimeInMicroseconds - startTimeInMicroseconds;
                     // Busy time = elapsed time - idle time. For example, a 10,000-microsecond span
                     // with 4,000 microseconds idle gives 6,000 busy.
