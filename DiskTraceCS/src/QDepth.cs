@@ -20,7 +20,7 @@ namespace DiskTraceCS
 			Q = new List<long>();
 			QUtil = new BinUtil();
 			// Bins of width 1 from 1 to 32, one per queue depth.
-			this.QUtil.CreateBins((float)1.0, (float)32.0, BinUtil.BinGrowthType.Constant);
+			this.QUtil.CreateBins(1.0f, 32.0f, BinUtil.BinGrowthType.Constant);
 
 		}
 		public void ProcessRecord(long start, long done)
