@@ -573,8 +573,7 @@ namespace DiskTraceCS
 		{
 			// Get the error message collected by the CPP side and pass it on
 			sbyte* exception_error_message = DiskTraceCPP_instance.getExceptionErrorMessage();
-			string exception_message = new string(exception_error_message);
-			throw new DiskTraceCSException(exception_message);
+			throw new DiskTraceCSException(new string(exception_error_message));
 		}
 	}
 }

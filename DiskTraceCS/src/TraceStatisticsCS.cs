@@ -94,8 +94,7 @@ namespace DiskTraceCS
                                 // call must finish with the pointer before the block ends.
                                 fixed (byte* p = array)
                                 {
-                                    sbyte* trace_buffer = (sbyte*)p;
-                                    DiskTraceCPP.readTraceFile(trace_buffer);
+                                    DiskTraceCPP.readTraceFile((sbyte*)p);
                                 }
                             }
                         }
