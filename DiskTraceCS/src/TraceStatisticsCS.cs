@@ -94,8 +94,7 @@ namespace DiskTraceCS
                                 // call must finish with the pointer before the block ends.
                                 fixed (byte* p = array)
                                 {
-                                    sbyte* trace_buffer = (sbyte*)p;
-                                    DiskTraceCPP.readTraceFile(trace_buffer);
+                                    DiskTraceCPP.readTraceFile((sbyte*)p);
                                 }
                             }
                         }
@@ -126,7 +125,7 @@ namespace DiskTraceCS
                     //
                     // Prepare the variables we'll use to process the records.
                     //
-                    Int64 diskBusyTimeInMicroseconds = 0;
+                    Int64 totalIdleTimeMicroseconds  = 0;
                     Int64 dataSectorsRead            = 0;
                     Int64 dataSectorsWritten         = 0;
                     Int64 readOperations             = 0;
@@ -140,7 +139,7 @@ namespace DiskTraceCS
 
                     IoType lastIoType      = IoType.None;
 
-                    Int64 temp             = 0;
+                    Int64 transferSectors  = 0;
                     int bin                = 0;
                     Int64 idleTime         = 0;
                     Int64 firstIoCompleted = DiskTraceCPP.getFirstRecord_Timestamp();
@@ -148,7 +147,7 @@ namespace DiskTraceCS
                     // Start time = completion timestamp minus transfer duration. For example, 1000
                     // completed after a 200-microsecond transfer gives a start of 800.
                     Int64 firstIoStart                        = firstIoCompleted - firstIoTransferDurationMicroseconds;
-                    Int64 firstIoEnd                          =  firstIoCompleted;
+                    Int64 latestIoEnd                         =  firstIoCompleted;
                     Int64 startTimeInMicroseconds             = firstIoStart;
 
                     //
@@ -167,26 +166,25 @@ namespace DiskTraceCS
                         Int64 thisIoEnd                    = DiskTraceCPP.getFirstRecord_Timestamp();
                         Int64 thisIoStart                  = thisIoEnd - DiskTraceCPP.getFirstRecord_TransferDuration();
 
-                        // firstIoEnd is the latest completion seen so far. A gap counts only when
+                        // latestIoEnd is the latest completion seen so far. A gap counts only when
                         // this IO starts after every earlier IO has finished, so overlapping IOs
                         // add no idle time.
-                        if (firstIoEnd < thisIoStart)
+                        if (latestIoEnd < thisIoStart)
                         {
-                            idleTime                       = thisIoStart - firstIoEnd;
-                            // This total holds idle time despite its name; it is subtracted from
-                            // elapsed time further down.
-                            diskBusyTimeInMicroseconds += idleTime;
+                            idleTime                       = thisIoStart - latestIoEnd;
+                            // This total is subtracted from elapsed time further down.
+                            totalIdleTimeMicroseconds += idleTime;
 
-                            firstIoEnd                     = thisIoEnd;
+                            latestIoEnd                    = thisIoEnd;
 
                             var idleTimeBin                = SearchArray(this.allDisksStats.IdleTimeBinMinimumsInMicroseconds, idleTime);
                             this.allDisksStats.IdleTimeCountsPerBin[idleTimeBin]++;
                             this.allDisksStats.IdleTimeSummedPerBin[idleTimeBin] = this.allDisksStats.IdleTimeSummedPerBin[idleTimeBin] + idleTime;
                         }
 
-                        if (firstIoEnd < thisIoEnd)
+                        if (latestIoEnd < thisIoEnd)
                         {
-                            firstIoEnd = thisIoEnd;
+                            latestIoEnd = thisIoEnd;
                         }
 
                         //
@@ -194,21 +192,21 @@ namespace DiskTraceCS
                         // the Trace Engine field "TransferSize" by 512 to get it in "Sectors".
                         // Note that we sum the size of writes separately from reads.
                         //
-                        temp                      = DiskTraceCPP.getFirstRecord_TransferSize() / BYTES_PER_SECTOR;
+                        transferSectors           = DiskTraceCPP.getFirstRecord_TransferSize() / BYTES_PER_SECTOR;
 
                         var ioType                = (IoType)DiskTraceCPP.getFirstRecord_IOType();
 
-                        var randomTransferSizeBin = SearchArray(this.allDisksStats.RandomTransferSizeBinMinimumsInSectors, temp);
+                        var randomTransferSizeBin = SearchArray(this.allDisksStats.RandomTransferSizeBinMinimumsInSectors, transferSectors);
                         var thisSeekStart         = DiskTraceCPP.getFirstRecord_ByteOffset() / BYTES_PER_SECTOR;
 
                         qd.ProcessRecord(thisIoStart, thisIoEnd);
-                        lbaRange.ProcessRecord(thisSeekStart, temp);
+                        lbaRange.ProcessRecord(thisSeekStart, transferSectors);
 
                         switch (ioType)
                         {
                             case IoType.Read:
                                 readOperations++;
-                                dataSectorsRead += temp;
+                                dataSectorsRead += transferSectors;
 
                                 // Sequential means this IO starts on the sector right after the
                                 // previous IO's last sector, whatever type that IO was. The first
@@ -224,15 +222,15 @@ namespace DiskTraceCS
                                     this.allDisksStats.RandomTransferSizeCountsPerBin[randomTransferSizeBin]++;
                                 }
 
-                                bin = SearchArray(this.allDisksStats.TransferSizeBinMinimumsInSectors, temp);
+                                bin = SearchArray(this.allDisksStats.TransferSizeBinMinimumsInSectors, transferSectors);
                                 this.allDisksStats.TransferSizeCountsPerBin[bin] = this.allDisksStats.TransferSizeCountsPerBin[bin] + 1;
-                                this.allDisksStats.TransferSizeSummedPerBin[bin] = this.allDisksStats.TransferSizeSummedPerBin[bin] + temp;
+                                this.allDisksStats.TransferSizeSummedPerBin[bin] = this.allDisksStats.TransferSizeSummedPerBin[bin] + transferSectors;
 
                                 break;
 
                             case IoType.Write:
                                 writeOperations++;
-                                dataSectorsWritten += temp;
+                                dataSectorsWritten += transferSectors;
 
                                 if ((thisSeekStart - currentSeekLbaEnd) == 1)
                                 {
@@ -243,9 +241,9 @@ namespace DiskTraceCS
                                     totalRandomIos++;
                                 }
 
-                                bin = SearchArray(this.allDisksStats.TransferSizeBinMinimumsInSectors, temp);
+                                bin = SearchArray(this.allDisksStats.TransferSizeBinMinimumsInSectors, transferSectors);
                                 this.allDisksStats.TransferSizeCountsPerBin[bin] = this.allDisksStats.TransferSizeCountsPerBin[bin] + 1;
-                                this.allDisksStats.TransferSizeSummedPerBin[bin] = this.allDisksStats.TransferSizeSummedPerBin[bin] + temp;
+                                this.allDisksStats.TransferSizeSummedPerBin[bin] = this.allDisksStats.TransferSizeSummedPerBin[bin] + transferSectors;
 
                                 break;
 
@@ -259,16 +257,16 @@ namespace DiskTraceCS
                         currentSeekLbaStart = thisSeekStart;
                         // For a 0-sector IO, such as a flush, the end becomes start - 1, so a next
                         // IO at the same offset counts as sequential.
-                        currentSeekLbaEnd   = thisSeekStart + temp - 1;
+                        currentSeekLbaEnd   = thisSeekStart + transferSectors - 1;
                         lastIoType          = ioType;
                         lastIoStart         = thisIoStart;
                     }
 
-                    Int64 endTimeInMicroseconds            = firstIoEnd;
+                    Int64 endTimeInMicroseconds            = latestIoEnd;
                     Int64 elapsedTimeInMicroseconds        = endTimeInMicroseconds - startTimeInMicroseconds;
                     // Busy time = elapsed time - idle time. For example, a 10,000-microsecond span
                     // with 4,000 microseconds idle gives 6,000 busy.
-                    Int64 qdDiskBusyTime                   = elapsedTimeInMicroseconds - diskBusyTimeInMicroseconds;
+                    Int64 qdDiskBusyTime                   = elapsedTimeInMicroseconds - totalIdleTimeMicroseconds;
                     Int64 bytesRead                        = BYTES_PER_SECTOR * dataSectorsRead;
                     Int64 bytesWritten                     = BYTES_PER_SECTOR * dataSectorsWritten;
 
