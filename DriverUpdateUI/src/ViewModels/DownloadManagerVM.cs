@@ -288,7 +288,7 @@ namespace DriverUpdateUI.ViewModels {
             // events for Paused rows, so the other order could lose the first progress update.
             if (dp != null && dp.Status == DownloadDriverStatus.Paused) {
                 dp.Status = DownloadDriverStatus.Downloading;
-                _driversDownloadService.ResumeDownDownload(dp.DriverId);
+                _driversDownloadService.ResumeDriverDownload(dp.DriverId);
             }
             
             // Set even when no row was resumed.
@@ -327,7 +327,7 @@ namespace DriverUpdateUI.ViewModels {
             foreach (var driver in DownloadDriverListVMs) {
                 if (driver.Status == DownloadDriverStatus.Paused) {
                     driver.Status = DownloadDriverStatus.Downloading;
-                    _driversDownloadService.ResumeDownDownload(driver.DriverId);
+                    _driversDownloadService.ResumeDriverDownload(driver.DriverId);
                 }
             }
         }

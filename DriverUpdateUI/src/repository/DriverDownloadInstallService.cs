@@ -20,7 +20,7 @@ namespace DriverUpdateUI.repository
             // These handlers are attached once and never detached, so the manager keeps this
             // service referenced for as long as the manager lives.
             _driverManager.DriverDownloadProgress += DriverDownloadProgress;
-            _driverManager.DownloadStopped += DeriverDownloadStop;
+            _driverManager.DownloadStopped += DriverDownloadStop;
             _driverManager.AllDownloadsStopped += AllDownloadsStopped;
             _driverManager.InstallStarted += _driverManager_InstallStarted;
             _driverManager.InstallCompleted += _driverManager_InstallCompleted;
@@ -61,11 +61,11 @@ namespace DriverUpdateUI.repository
             }
         }
 
-        public delegate void DeriverDownloadStopHandler(object sender, DownloadStoppedEventArgs e);
+        public delegate void DriverDownloadStopHandler(object sender, DownloadStoppedEventArgs e);
 
-        public event DeriverDownloadStopHandler DownloadServiceStopped;
+        public event DriverDownloadStopHandler DownloadServiceStopped;
 
-        private void DeriverDownloadStop(object sender, DownloadStoppedEventArgs e)
+        private void DriverDownloadStop(object sender, DownloadStoppedEventArgs e)
         {
             if (DownloadServiceStopped != null)
             {
@@ -125,7 +125,7 @@ namespace DriverUpdateUI.repository
             _driverManager.PauseDownload(driverId);
         }
 
-        public void ResumeDownDownload(string driverId)
+        public void ResumeDriverDownload(string driverId)
         {
             _driverManager.ResumeDownload(driverId);
         }

@@ -14,7 +14,7 @@ namespace DriverUpdateUI.repository
     /// code written against this interface still depends on that class.
     /// </summary>
     event DriverDownloadInstallService.DriverDownloadProgressHandler DriverDownloadServiceProgress;
-    event DriverDownloadInstallService.DeriverDownloadStopHandler DownloadServiceStopped;
+    event DriverDownloadInstallService.DriverDownloadStopHandler DownloadServiceStopped;
     event DriverDownloadInstallService.AllDownloadsStoppedHandler AllDownloadServiceStopped;
     event DriverDownloadInstallService.InstallStartedEventHandler InstallStartedEvent;
     event DriverDownloadInstallService.InstallCompletedEventHandler InstallCompletedEvent;
@@ -52,7 +52,7 @@ namespace DriverUpdateUI.repository
     /// <summary>
     /// Resumes driver download.
     /// </summary>
-    void ResumeDownDownload(string driverId);
+    void ResumeDriverDownload(string driverId);
 
     void RetryDriverDownload(string driverId);
 
