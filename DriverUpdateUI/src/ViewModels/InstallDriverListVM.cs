@@ -19,7 +19,7 @@ namespace DriverUpdateUI.ViewModels
     public class InstallDriverListVM : NotifyPropertyChangedBase
     {
         private readonly IDriverDownloadInstallService _driversDownloadService;
-        private readonly MainpageButtonsVM _manMainpageButtonsVm;
+        private readonly MainpageButtonsVM _mainpageButtonsVm;
         private bool _rebootRequired;
         private RelayCommand _installSelectedCommand;
         private RelayCommand _rebootMachineCommand;
@@ -27,10 +27,10 @@ namespace DriverUpdateUI.ViewModels
         private RelayCommand _cancelItemInstallCommand;
         private bool _allowInstall;
         private bool _installRunning;
-        public InstallDriverListVM(IDriverDownloadInstallService driversDownloadService,MainpageButtonsVM manMainpageButtonsVm)
+        public InstallDriverListVM(IDriverDownloadInstallService driversDownloadService,MainpageButtonsVM mainpageButtonsVm)
         {
             _driversDownloadService = driversDownloadService;
-            _manMainpageButtonsVm = manMainpageButtonsVm;
+            _mainpageButtonsVm = mainpageButtonsVm;
             InstallDriverListVMs = new ObservableCollection<InstallDriverDetails>();
             // Hooked before any item is added, so every added item gets the PropertyChanged
             // handler.
@@ -76,7 +76,7 @@ namespace DriverUpdateUI.ViewModels
         {
             //When Dowloads are active we disable all other options
             if (InstallDriverListVMs.Any(x => x.Status == InstallDriverStatus.Installing || x.Status == InstallDriverStatus.Queued))
-                _manMainpageButtonsVm.SetStatus(false);
+                _mainpageButtonsVm.SetStatus(false);
         }
 
         void DriversDownloadServiceInstallCompletedEvent(object sender, InstallCompletedEventArgs e)
@@ -112,7 +112,7 @@ namespace DriverUpdateUI.ViewModels
             if (InstallDriverListVMs.All(x => x.Status != InstallDriverStatus.Installing && (x.Status != InstallDriverStatus.Queued)))
             {
                 //Re-Enable buttons since thr is no downloads or installs in progress currently
-                _manMainpageButtonsVm.SetStatus(true);
+                _mainpageButtonsVm.SetStatus(true);
             }
 
             UpdateDriverInstallingCount();
@@ -279,11 +279,11 @@ namespace DriverUpdateUI.ViewModels
         {
             // The count covers installing plus queued drivers, e.g. 1 installing and 3 queued
             // gives 4.
-            _manMainpageButtonsVm.InstallCount = InstallDriverListVMs.Count(u => u.Status == InstallDriverStatus.Installing);
-            _manMainpageButtonsVm.InstallCount += InstallDriverListVMs.Count(u => u.Status == InstallDriverStatus.Queued);
+            _mainpageButtonsVm.InstallCount = InstallDriverListVMs.Count(u => u.Status == InstallDriverStatus.Installing);
+            _mainpageButtonsVm.InstallCount += InstallDriverListVMs.Count(u => u.Status == InstallDriverStatus.Queued);
 
             // Stored as "Yes" or "No" so a later session can tell that installs were left pending.
-            if (_manMainpageButtonsVm.InstallCount > 0)
+            if (_mainpageButtonsVm.InstallCount > 0)
             {
                 //there is an install pending from a previous session that the user did not complete
                 var settings = new SettingsRepository(new DriverManager());

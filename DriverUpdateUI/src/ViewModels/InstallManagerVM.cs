@@ -9,11 +9,11 @@ namespace DriverUpdateUI.ViewModels
     /// </summary>
     public class InstallManagerVM
     {
-        public InstallManagerVM(CurrentProduct currentProduct, IDriverDownloadInstallService driversDownloadService, MainpageButtonsVM manMainpageButtonsVm)
+        public InstallManagerVM(CurrentProduct currentProduct, IDriverDownloadInstallService driversDownloadService, MainpageButtonsVM mainpageButtonsVm)
         {
             AvailableDriversHeaderVM = CreateHeader(currentProduct);
             // Building the list loads the install queue and starts installing straight away.
-            InstallList = new InstallDriverListVM(driversDownloadService,manMainpageButtonsVm);
+            InstallList = new InstallDriverListVM(driversDownloadService,mainpageButtonsVm);
         }
 
         /// <summary>
