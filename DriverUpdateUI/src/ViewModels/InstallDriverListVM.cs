@@ -34,7 +34,7 @@ namespace DriverUpdateUI.ViewModels
             InstallDriverListVMs = new ObservableCollection<InstallDriverDetails>();
             // Hooked before any item is added, so every added item gets the PropertyChanged
             // handler.
-            InstallDriverListVMs.CollectionChanged += DownloadDriversCollectionChanged;
+            InstallDriverListVMs.CollectionChanged += InstallDriversCollectionChanged;
 
             // Subscribed before the first InstallDrivers call, so start and completion events for
             // that run reach this list.
@@ -49,7 +49,7 @@ namespace DriverUpdateUI.ViewModels
             InstallDrivers();
         }
 
-        private void DownloadDriversCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        private void InstallDriversCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             // Handlers follow items: Add attaches one, Remove detaches it.
             if (e.NewItems != null)
@@ -72,7 +72,7 @@ namespace DriverUpdateUI.ViewModels
             }
         }
 
-        private void DisableAllButtonsWhenDownloading()
+        private void DisableAllButtonsWhenInstalling()
         {
             //When Dowloads are active we disable all other options
             if (InstallDriverListVMs.Any(x => x.Status == InstallDriverStatus.Installing || x.Status == InstallDriverStatus.Queued))
@@ -170,17 +170,17 @@ namespace DriverUpdateUI.ViewModels
 
 
             // The list is materialized here, so the set of ids is fixed before the task runs.
-            var driversToDownload = InstallDriverListVMs.Where(x => x.InstallFlag).ToList();
-            foreach (var driver in driversToDownload)
+            var driversToInstall = InstallDriverListVMs.Where(x => x.InstallFlag).ToList();
+            foreach (var driver in driversToInstall)
             {
                 driver.Status = InstallDriverStatus.Queued;
             }
 
 
-            var driverIds = driversToDownload.Select(x => x.DriverId);
+            var driverIds = driversToInstall.Select(x => x.DriverId);
             // Buttons are disabled only if something is queued. With nothing checked they stay as
             // they are.
-            DisableAllButtonsWhenDownloading();
+            DisableAllButtonsWhenInstalling();
             UpdateDriverInstallingCount();
             // The install runs on a worker task. The continuation is bound to the caller's
             // synchronization context, so this method must be called on the UI thread;
@@ -198,7 +198,7 @@ namespace DriverUpdateUI.ViewModels
                     InstallRunning = false;
                     // When the install call threw, the drivers it left unfinished are reported as a
                     // failed install event reports them, which also frees the buttons and the count.
-                    foreach (var driver in driversToDownload.Where(driver => x.IsFaulted && (driver.Status == InstallDriverStatus.Queued || driver.Status == InstallDriverStatus.Installing)))
+                    foreach (var driver in driversToInstall.Where(driver => x.IsFaulted && (driver.Status == InstallDriverStatus.Queued || driver.Status == InstallDriverStatus.Installing)))
                     {
                         DriversDownloadServiceInstallCompletedEvent(this, new InstallCompletedEventArgs(driver.DriverId, InstallCompletedEventArgs.Status.Failed));
                     }
