@@ -16,8 +16,8 @@ namespace DriverUpdateUI.ViewModels
         private RelayCommand _changeDownloadDirectoryCommand;
 
         /// <summary>
-        /// These values match the codes computed in GroupDrivers: .exe gives 1, .zip gives 2, any
-        /// other extension gives 3.
+        /// The file kinds GroupDrivers ranks: .exe gives EXE, .zip gives ZIP, any other extension
+        /// gives MSI.
         /// </summary>
         public enum FileType
         {
@@ -100,9 +100,9 @@ namespace DriverUpdateUI.ViewModels
 
                         if (!isManualSearch)
                         {
-                            // EndsWith is case-sensitive, so ".EXE" ranks as 3. FileName must not
+                            // EndsWith is case-sensitive, so ".EXE" ranks as MSI. FileName must not
                             // be null on this path.
-                            int fileType = driverResult.FileName.EndsWith(".exe") ? 1 : driverResult.FileName.EndsWith(".zip") ? 2 : 3;
+                            FileType fileType = driverResult.FileName.EndsWith(".exe") ? FileType.EXE : driverResult.FileName.EndsWith(".zip") ? FileType.ZIP : FileType.MSI;
                             bool isEXEInDrivers = driver.FileList.Any(u => u.FileName.EndsWith(".exe"));
                             bool isZIPInDrivers = driver.FileList.Any(u => u.FileName.EndsWith(".zip"));
 
@@ -110,7 +110,7 @@ namespace DriverUpdateUI.ViewModels
                             // only when no .exe or .zip is kept. For example, a.zip then b.exe
                             // keeps b.exe; a.exe then b.zip keeps a.exe; a.msi then b.zip keeps
                             // b.zip.
-                            if (fileType == (int)FileType.EXE || ((!isEXEInDrivers) && (!isZIPInDrivers)))
+                            if (fileType == FileType.EXE || ((!isEXEInDrivers) && (!isZIPInDrivers)))
                             {
                                 driver.FileList = new List<AvailableFileInfoVM>();
                                 driver.FileList.Add(fileItem);
