@@ -19,8 +19,7 @@ namespace DriverUpdateUI.ViewModels
 
                 // A parameter that is not a T throws InvalidCastException, and so does null when T
                 // is a value type. The K result is discarded.
-                T results = (T)parameter;
-                Function.Invoke(results);
+                Function.Invoke((T)parameter);
             }
         }
 

@@ -10,14 +10,12 @@ namespace DriverUpdateUI.ViewModels
         /// </summary>
         public static string ToTranslatedString(this InstallDriverStatus status)
         {
-            var uiString = $"DriverUpdateUI:Resources:InstallList_Status_{status}";
-            return GetUIString(uiString);
+            return GetUIString($"DriverUpdateUI:Resources:InstallList_Status_{status}");
         }
 
         public static string ToTranslatedString(this DownloadDriverStatus status)
         {
-            var uiString = $"DriverUpdateUI:Resources:DownloadList_Status_{status}";
-            return GetUIString(uiString);
+            return GetUIString($"DriverUpdateUI:Resources:DownloadList_Status_{status}");
         }
 
         public static string GetUIString(string key)
