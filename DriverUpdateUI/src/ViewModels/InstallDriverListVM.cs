@@ -19,7 +19,7 @@ namespace DriverUpdateUI.ViewModels
     public class InstallDriverListVM : NotifyPropertyChangedBase
     {
         private readonly IDriverDownloadInstallService _driversDownloadService;
-        private readonly MainpageButtonsVM _manMainpageButtonsVm;
+        private readonly MainpageButtonsVM _mainpageButtonsVm;
         private bool _rebootRequired;
         private RelayCommand _installSelectedCommand;
         private RelayCommand _rebootMachineCommand;
@@ -27,14 +27,14 @@ namespace DriverUpdateUI.ViewModels
         private RelayCommand _cancelItemInstallCommand;
         private bool _allowInstall;
         private bool _installRunning;
-        public InstallDriverListVM(IDriverDownloadInstallService driversDownloadService,MainpageButtonsVM manMainpageButtonsVm)
+        public InstallDriverListVM(IDriverDownloadInstallService driversDownloadService,MainpageButtonsVM mainpageButtonsVm)
         {
             _driversDownloadService = driversDownloadService;
-            _manMainpageButtonsVm = manMainpageButtonsVm;
+            _mainpageButtonsVm = mainpageButtonsVm;
             InstallDriverListVMs = new ObservableCollection<InstallDriverDetails>();
             // Hooked before any item is added, so every added item gets the PropertyChanged
             // handler.
-            InstallDriverListVMs.CollectionChanged += DownloadDriversCollectionChanged;
+            InstallDriverListVMs.CollectionChanged += InstallDriversCollectionChanged;
 
             // Subscribed before the first InstallDrivers call, so start and completion events for
             // that run reach this list.
@@ -49,7 +49,7 @@ namespace DriverUpdateUI.ViewModels
             InstallDrivers();
         }
 
-        private void DownloadDriversCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        private void InstallDriversCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             // Handlers follow items: Add attaches one, Remove detaches it.
             if (e.NewItems != null)
@@ -72,11 +72,11 @@ namespace DriverUpdateUI.ViewModels
             }
         }
 
-        private void DisableAllButtonsWhenDownloading()
+        private void DisableAllButtonsWhenInstalling()
         {
             //When Dowloads are active we disable all other options
             if (InstallDriverListVMs.Any(x => x.Status == InstallDriverStatus.Installing || x.Status == InstallDriverStatus.Queued))
-                _manMainpageButtonsVm.SetStatus(false);
+                _mainpageButtonsVm.SetStatus(false);
         }
 
         void DriversDownloadServiceInstallCompletedEvent(object sender, InstallCompletedEventArgs e)
@@ -112,7 +112,7 @@ namespace DriverUpdateUI.ViewModels
             if (InstallDriverListVMs.All(x => x.Status != InstallDriverStatus.Installing && (x.Status != InstallDriverStatus.Queued)))
             {
                 //Re-Enable buttons since thr is no downloads or installs in progress currently
-                _manMainpageButtonsVm.SetStatus(true);
+                _mainpageButtonsVm.SetStatus(true);
             }
 
             UpdateDriverInstallingCount();
@@ -170,17 +170,17 @@ namespace DriverUpdateUI.ViewModels
 
 
             // The list is materialized here, so the set of ids is fixed before the task runs.
-            var driversToDownload = InstallDriverListVMs.Where(x => x.InstallFlag).ToList();
-            foreach (var driver in driversToDownload)
+            var driversToInstall = InstallDriverListVMs.Where(x => x.InstallFlag).ToList();
+            foreach (var driver in driversToInstall)
             {
                 driver.Status = InstallDriverStatus.Queued;
             }
 
 
-            var driverIds = driversToDownload.Select(x => x.DriverId);
+            var driverIds = driversToInstall.Select(x => x.DriverId);
             // Buttons are disabled only if something is queued. With nothing checked they stay as
             // they are.
-            DisableAllButtonsWhenDownloading();
+            DisableAllButtonsWhenInstalling();
             UpdateDriverInstallingCount();
             // The install runs on a worker task. The continuation is bound to the caller's
             // synchronization context, so this method must be called on the UI thread;
@@ -198,7 +198,7 @@ namespace DriverUpdateUI.ViewModels
                     InstallRunning = false;
                     // When the install call threw, the drivers it left unfinished are reported as a
                     // failed install event reports them, which also frees the buttons and the count.
-                    foreach (var driver in driversToDownload.Where(driver => x.IsFaulted && (driver.Status == InstallDriverStatus.Queued || driver.Status == InstallDriverStatus.Installing)))
+                    foreach (var driver in driversToInstall.Where(driver => x.IsFaulted && (driver.Status == InstallDriverStatus.Queued || driver.Status == InstallDriverStatus.Installing)))
                     {
                         DriversDownloadServiceInstallCompletedEvent(this, new InstallCompletedEventArgs(driver.DriverId, InstallCompletedEventArgs.Status.Failed));
                     }
@@ -279,11 +279,11 @@ namespace DriverUpdateUI.ViewModels
         {
             // The count covers installing plus queued drivers, e.g. 1 installing and 3 queued
             // gives 4.
-            _manMainpageButtonsVm.InstallCount = InstallDriverListVMs.Count(u => u.Status == InstallDriverStatus.Installing);
-            _manMainpageButtonsVm.InstallCount += InstallDriverListVMs.Count(u => u.Status == InstallDriverStatus.Queued);
+            _mainpageButtonsVm.InstallCount = InstallDriverListVMs.Count(u => u.Status == InstallDriverStatus.Installing);
+            _mainpageButtonsVm.InstallCount += InstallDriverListVMs.Count(u => u.Status == InstallDriverStatus.Queued);
 
             // Stored as "Yes" or "No" so a later session can tell that installs were left pending.
-            if (_manMainpageButtonsVm.InstallCount > 0)
+            if (_mainpageButtonsVm.InstallCount > 0)
             {
                 //there is an install pending from a previous session that the user did not complete
                 var settings = new SettingsRepository(new DriverManager());
