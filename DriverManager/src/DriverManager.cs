@@ -1031,8 +1031,8 @@ namespace Driver_Manager
                             OS winOS = new OS();
 
                             winOS.Name = xDataTable.Rows[i][apiOperatingSystem_Name].ToString();
-                            winOS.Is64Bit = xDataTable.Rows[i][apiOperatingSystem_Is64_Bit].ToString() == "1" ? true : false;
-                            winOS.IsServer = xDataTable.Rows[i][apiOperatingSystem_IsServer].ToString() == "1" ? true : false;
+                            winOS.Is64Bit = xDataTable.Rows[i][apiOperatingSystem_Is64_Bit].ToString() == "1";
+                            winOS.IsServer = xDataTable.Rows[i][apiOperatingSystem_IsServer].ToString() == "1";
                             winOS.Version = xDataTable.Rows[i][apiOperatingSystem_Version].ToString();
                             winOS.Id = Convert.ToInt32(xDataTable.Rows[i][apiOperatingSystem_EPM_ID].ToString());
                             _tempOsDataList.Add(winOS.Id, winOS);
@@ -1941,7 +1941,7 @@ namespace Driver_Manager
                         if (driver != null)
                         {
                             Driver _editedDriver = (Driver)driver.Clone();
-                            _editedDriver.IsInstalled = (currentBoardDriver.installDate != null) ? true : false;
+                            _editedDriver.IsInstalled = currentBoardDriver.installDate != null;
                             _editedDriver._driverState = Driver.State.Downloaded;
                             _editedDriver.DownloadDirectory = currentBoardDriver.downloadFolder;
                             if (DriversToInstallList == null || DriversToInstallList.Contains(_editedDriver.File_Url))
