@@ -436,8 +436,7 @@ namespace Driver_Manager
         {
             _motherboard = new Motherboard();
 
-            var ICS = new IDUUDetection.IduuDetection();
-            _motherboard.Model = ICS.GetMotherboardModelIfIntel();
+            _motherboard.Model = new IDUUDetection.IduuDetection().GetMotherboardModelIfIntel();
 
             if (_motherboard.Model.Equals(NotApplicable, StringComparison.OrdinalIgnoreCase))
             {
@@ -1998,8 +1997,7 @@ namespace Driver_Manager
         /// <returns>Returns the IDUU version details corresponding to the latest IDUU version.</returns>
         public IduuVersionDetails GetLatestIduuDetails()
         {
-            var iduuVersion = GetIduuVersionDetails();
-            return iduuVersion.OrderByDescending(O => O.VersionNumber).FirstOrDefault();
+            return GetIduuVersionDetails().OrderByDescending(O => O.VersionNumber).FirstOrDefault();
         }
 
         /// <summary>
