@@ -707,11 +707,11 @@ namespace Driver_Manager
             string driverVersion = currentDriver.Installed_Version;
             try
             {
-                string installedVersion = currentDriver.Installer_Result_Key;
+                string installerResultKey = currentDriver.Installer_Result_Key;
                 if (Environment.Is64BitOperatingSystem)
                 {
                     RegistryKey software64bit = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
-                    using (RegistryKey key = software64bit.OpenSubKey(installedVersion))
+                    using (RegistryKey key = software64bit.OpenSubKey(installerResultKey))
                     {
                         driverVersion = key?.GetValue("version") != null ? key.GetValue("version").ToString() : currentDriver.Installed_Version;
                     }
@@ -719,7 +719,7 @@ namespace Driver_Manager
                 else
                 {
                     RegistryKey software32bit = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-                    using (RegistryKey key = software32bit.OpenSubKey(installedVersion))
+                    using (RegistryKey key = software32bit.OpenSubKey(installerResultKey))
                     {
                         driverVersion = key?.GetValue("version") != null ? key.GetValue("version").ToString() : currentDriver.Installed_Version;
                     }
@@ -1486,8 +1486,8 @@ namespace Driver_Manager
             string driverLocation = GetSubDirectoryPath(currentDriver.Value.RootDirectory);
             if (Directory.Exists(driverLocation) && File.Exists(Path.Combine(driverLocation, currentDriver.Value.File_Name)))
             {
-                var driverManager = new DriverManagerHistory();
-                HistoryRecord history = driverManager.GetDownloadHistoryRecord(currentDriver.Value.Id);
+                var downloadHistory = new DriverManagerHistory();
+                HistoryRecord history = downloadHistory.GetDownloadHistoryRecord(currentDriver.Value.Id);
 
                 if (history.ReleaseDate.Equals(currentDriver.Value.Release_Date))
                 {
@@ -1594,28 +1594,28 @@ namespace Driver_Manager
 
         private void DriverStoppedDownloadingHandler(object sender, DownloadStoppedEventArgs driverStoppedData)
         {
-            HistoryRecord driver = new HistoryRecord();
-            driver.driverID = driverStoppedData.driver_ID;
-            driver.driverName = _driverDownloadQueue[driverStoppedData.driver_ID].Driver_Name;
-            driver.fileName = _driverDownloadQueue[driverStoppedData.driver_ID].File_Name;
-            driver.downloadFolder = _driverDownloadQueue[driverStoppedData.driver_ID].DownloadDirectory;
-            driver.driverVersion = _driverDownloadQueue[driverStoppedData.driver_ID].Installed_Version;
-            driver.packageVersion = _driverDownloadQueue[driverStoppedData.driver_ID].Version;
-            driver.status = driverStoppedData.stoppedState;
+            HistoryRecord record = new HistoryRecord();
+            record.driverID = driverStoppedData.driver_ID;
+            record.driverName = _driverDownloadQueue[driverStoppedData.driver_ID].Driver_Name;
+            record.fileName = _driverDownloadQueue[driverStoppedData.driver_ID].File_Name;
+            record.downloadFolder = _driverDownloadQueue[driverStoppedData.driver_ID].DownloadDirectory;
+            record.driverVersion = _driverDownloadQueue[driverStoppedData.driver_ID].Installed_Version;
+            record.packageVersion = _driverDownloadQueue[driverStoppedData.driver_ID].Version;
+            record.status = driverStoppedData.stoppedState;
             if (driverStoppedData.stoppedState == DownloadStoppedEventArgs.Status.Partial)
             {
-                driver.bytesDownloaded = _driverDownloadQueue[driverStoppedData.driver_ID].resumeLocation;
-                driver.HWSig = _driverDownloadQueue[driverStoppedData.driver_ID].HardwareSignature;
+                record.bytesDownloaded = _driverDownloadQueue[driverStoppedData.driver_ID].resumeLocation;
+                record.HWSig = _driverDownloadQueue[driverStoppedData.driver_ID].HardwareSignature;
             }
-            driver.OS_ID = OSID;
-            driver.productNameId = _motherboard.Id;
-            driver.isHidden = false;
+            record.OS_ID = OSID;
+            record.productNameId = _motherboard.Id;
+            record.isHidden = false;
 
             if (driverStoppedData.stoppedState == DownloadStoppedEventArgs.Status.Complete)
             {
-                driver.downloadDate = DateTime.Now;
-                driver.ReleaseDate = _driverDownloadQueue[driverStoppedData.driver_ID].Release_Date;
-                _downloadHistory.Add(driver);
+                record.downloadDate = DateTime.Now;
+                record.ReleaseDate = _driverDownloadQueue[driverStoppedData.driver_ID].Release_Date;
+                _downloadHistory.Add(record);
             }
 
             DownloadStopped?.Invoke(this, driverStoppedData);
