@@ -286,13 +286,13 @@ namespace Driver_Manager
         {
             get
             {
-                List<Driver> _Drivers = new List<Driver>();
+                List<Driver> drivers = new List<Driver>();
                 if (_drivers.Count > 0)
                     foreach (KeyValuePair<string, Driver> driver in _drivers)
                     {
-                        _Drivers.Add(driver.Value);
+                        drivers.Add(driver.Value);
                     }
-                return _Drivers;
+                return drivers;
             }
         }
 
@@ -305,13 +305,13 @@ namespace Driver_Manager
         {
             get
             {
-                List<Driver> _Drivers = new List<Driver>();
+                List<Driver> drivers = new List<Driver>();
                 if (_driverInstallQueue.Count > 0)
                     foreach (KeyValuePair<string, Driver> driver in _driverInstallQueue)
                     {
-                        _Drivers.Add(driver.Value);
+                        drivers.Add(driver.Value);
                     }
-                return _Drivers;
+                return drivers;
             }
         }
 
@@ -943,12 +943,12 @@ namespace Driver_Manager
                     if (null != xDataTable)
                         for (var i = 0; i < xDataTable.Rows.Count; i++)
                         {
-                            var spl = new Chipset();
+                            var chipset = new Chipset();
 
-                            spl.Id = Convert.ToInt32(xDataTable.Rows[i][apiChipset_ID].ToString());
-                            spl.Name = xDataTable.Rows[i][apiChipset_Name].ToString();
+                            chipset.Id = Convert.ToInt32(xDataTable.Rows[i][apiChipset_ID].ToString());
+                            chipset.Name = xDataTable.Rows[i][apiChipset_Name].ToString();
 
-                            results.Add(spl);
+                            results.Add(chipset);
                         }
                 }
                 catch (WebException)
@@ -1159,19 +1159,19 @@ namespace Driver_Manager
                             try
                             {
                                 // node is a RemoteDriver object
-                                var _d = new Driver(node.OuterXml);
-                                _d.PreferedLanguage = DriverManagerSettings.PreferedLanguage;
+                                var driver = new Driver(node.OuterXml);
+                                driver.PreferedLanguage = DriverManagerSettings.PreferedLanguage;
 
-                                if (_d.HardwareSignatures.Any())
+                                if (driver.HardwareSignatures.Any())
                                 {
-                                    _d.HardwareSignature = _d.detectionInfo.hwSignature = string.Join("|", _d.HardwareSignatures);
+                                    driver.HardwareSignature = driver.detectionInfo.hwSignature = string.Join("|", driver.HardwareSignatures);
                                 }
 
-                                if (!_drivers.ContainsKey(_d.File_Url))
+                                if (!_drivers.ContainsKey(driver.File_Url))
                                 {
-                                    Journal.TraceInformation($"Found driver in api. Driver Id {_d.Id}");
-                                    _drivers.Add(_d.File_Url, _d);
-                                    AddlistenForDriverEvent(_d);
+                                    Journal.TraceInformation($"Found driver in api. Driver Id {driver.Id}");
+                                    _drivers.Add(driver.File_Url, driver);
+                                    AddlistenForDriverEvent(driver);
                                 }
                             }
                             catch (Exception e)
@@ -1274,14 +1274,14 @@ namespace Driver_Manager
                         for (var node = xmlRoot.FirstChild; null != node; node = node.NextSibling)
                         {
                             // node is a RemoteDriver object
-                            var _d = new Driver(node.OuterXml);
+                            var driver = new Driver(node.OuterXml);
 
-                            if (_d.IntelComponent && _d.Supported_OS_ID.Contains(_OS.Id))
+                            if (driver.IntelComponent && driver.Supported_OS_ID.Contains(_OS.Id))
                             {
-                                for (int i = 0; i < _d.HardwareSignatures.Count; i++)
+                                for (int i = 0; i < driver.HardwareSignatures.Count; i++)
                                 {
                                     Driver driverCopy = new Driver(node.OuterXml);
-                                    driverCopy.HardwareSignature = driverCopy.detectionInfo.hwSignature = _d.HardwareSignatures[i];
+                                    driverCopy.HardwareSignature = driverCopy.detectionInfo.hwSignature = driver.HardwareSignatures[i];
                                     driverCopy.PreferedLanguage = DriverManagerSettings.PreferedLanguage;
                                     results.Add(driverCopy);
                                 }
