@@ -1010,7 +1010,7 @@ namespace Driver_Manager
         /// </summary>
         public void GetOsDetails()
         {
-            Dictionary<int, OS> _tempOsDataList = new Dictionary<int, OS>();
+            Dictionary<int, OS> osDataList = new Dictionary<int, OS>();
             // get operating systems for driver selection purposes.  Since most Intel Desktop platform board support multiple OSes
             // I decided to treat these as a separate part of teh driver selection for Manual Search mode.  If you don't like that
             // functionality then you simply reorder this so that we only query the Operation System information after the motherboard
@@ -1034,7 +1034,7 @@ namespace Driver_Manager
                             winOS.IsServer = xDataTable.Rows[i][apiOperatingSystem_IsServer].ToString() == "1";
                             winOS.Version = xDataTable.Rows[i][apiOperatingSystem_Version].ToString();
                             winOS.Id = Convert.ToInt32(xDataTable.Rows[i][apiOperatingSystem_EPM_ID].ToString());
-                            _tempOsDataList.Add(winOS.Id, winOS);
+                            osDataList.Add(winOS.Id, winOS);
                         }
                 }
                 catch (WebException)
@@ -1042,7 +1042,7 @@ namespace Driver_Manager
                     throw;
                 }
             }
-            this.OSDataList = _tempOsDataList;
+            this.OSDataList = osDataList;
         }
 
         /// <summary>
@@ -1626,11 +1626,11 @@ namespace Driver_Manager
             }
 
             // Since this method is called after every download event, we can check to see if there are no remaining downloads
-            bool _isComplete = IsDownloadQueueFinished();
+            bool isComplete = IsDownloadQueueFinished();
 
             // We are now done with all downloads and can notify of this situation; the history holds
             // the completed ones whichever way the last download stopped
-            if (_isComplete)
+            if (isComplete)
             {
                 _downloadHistory.Save();
                 AllDownloadsStopped?.Invoke(this);
@@ -1643,7 +1643,7 @@ namespace Driver_Manager
         /// </summary>
         private bool IsDownloadQueueFinished()
         {
-            bool _isComplete = true;
+            bool isComplete = true;
             lock (_driverDownloadQueue)
                 foreach (var driverInQueue in _driverDownloadQueue)
                 {
@@ -1652,11 +1652,11 @@ namespace Driver_Manager
                         Driver.State.Paused == driverInQueue.Value.DriverState ||
                         Driver.State.Installing == driverInQueue.Value.DriverState)
                     {
-                        _isComplete = false;
+                        isComplete = false;
                         break;
                     }
                 }
-            return _isComplete;
+            return isComplete;
         }
         private void DisposeDownloadThread()
         {
@@ -1939,13 +1939,13 @@ namespace Driver_Manager
 
                         if (driver != null)
                         {
-                            Driver _editedDriver = (Driver)driver.Clone();
-                            _editedDriver.IsInstalled = currentBoardDriver.installDate != null;
-                            _editedDriver._driverState = Driver.State.Downloaded;
-                            _editedDriver.DownloadDirectory = currentBoardDriver.downloadFolder;
-                            if (DriversToInstallList == null || DriversToInstallList.Contains(_editedDriver.File_Url))
+                            Driver editedDriver = (Driver)driver.Clone();
+                            editedDriver.IsInstalled = currentBoardDriver.installDate != null;
+                            editedDriver._driverState = Driver.State.Downloaded;
+                            editedDriver.DownloadDirectory = currentBoardDriver.downloadFolder;
+                            if (DriversToInstallList == null || DriversToInstallList.Contains(editedDriver.File_Url))
                             {
-                                _driverInstallQueue.Add(_editedDriver.File_Url, _editedDriver);
+                                _driverInstallQueue.Add(editedDriver.File_Url, editedDriver);
                             }
                         }
                     }
