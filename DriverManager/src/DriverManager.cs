@@ -611,11 +611,11 @@ namespace Driver_Manager
                 bool isDuplicateFile = tScanResults.Select(S => S.Value.File_Name.ToLower()).Contains(currentFileName);
 
                 Journal.TraceInformation($"DriverManager: Is file name: {currentFileName} already exists in scan results: {isDuplicateFile}");
-                if (isDuplicateFile == false)
+                if (!isDuplicateFile)
                 {
                     Driver currentDriver = pair.Value;
                     DriverInfo currentDriverInfo = currentDriver.detectionInfo;
-                    if (currentDriver.detectionInfo.hardwareFound == true)
+                    if (currentDriver.detectionInfo.hardwareFound)
                     {
                         Journal.TraceInformation($"DriverManager: Found hardware - Driver id {currentDriver.Id}, Hardware Signature {currentDriverInfo.hwSignature}, Current Driver Version {currentDriverInfo.currentDriverVersion}, Current Package Version {currentDriverInfo.currentPackageVersion}, 4ID Detected {currentDriverInfo.is4ID}\n");
 
@@ -1528,7 +1528,7 @@ namespace Driver_Manager
         {
             foreach (KeyValuePair<string, Driver> currentDriver in _driverDownloadQueue)
             {
-                if (currentDriver.Value.wasQueued != false)
+                if (currentDriver.Value.wasQueued)
                 {
                     currentDriver.Value.pauseDownloadEvent.Set();
                 }
