@@ -286,13 +286,13 @@ namespace Driver_Manager
         {
             get
             {
-                List<Driver> _Drivers = new List<Driver>();
+                List<Driver> drivers = new List<Driver>();
                 if (_drivers.Count > 0)
                     foreach (KeyValuePair<string, Driver> driver in _drivers)
                     {
-                        _Drivers.Add(driver.Value);
+                        drivers.Add(driver.Value);
                     }
-                return _Drivers;
+                return drivers;
             }
         }
 
@@ -305,13 +305,13 @@ namespace Driver_Manager
         {
             get
             {
-                List<Driver> _Drivers = new List<Driver>();
+                List<Driver> drivers = new List<Driver>();
                 if (_driverInstallQueue.Count > 0)
                     foreach (KeyValuePair<string, Driver> driver in _driverInstallQueue)
                     {
-                        _Drivers.Add(driver.Value);
+                        drivers.Add(driver.Value);
                     }
-                return _Drivers;
+                return drivers;
             }
         }
 
@@ -436,8 +436,7 @@ namespace Driver_Manager
         {
             _motherboard = new Motherboard();
 
-            var ICS = new IDUUDetection.IduuDetection();
-            _motherboard.Model = ICS.GetMotherboardModelIfIntel();
+            _motherboard.Model = new IDUUDetection.IduuDetection().GetMotherboardModelIfIntel();
 
             if (_motherboard.Model.Equals(NotApplicable, StringComparison.OrdinalIgnoreCase))
             {
@@ -612,11 +611,11 @@ namespace Driver_Manager
                 bool isDuplicateFile = tScanResults.Select(S => S.Value.File_Name.ToLower()).Contains(currentFileName);
 
                 Journal.TraceInformation($"DriverManager: Is file name: {currentFileName} already exists in scan results: {isDuplicateFile}");
-                if (isDuplicateFile == false)
+                if (!isDuplicateFile)
                 {
                     Driver currentDriver = pair.Value;
                     DriverInfo currentDriverInfo = currentDriver.detectionInfo;
-                    if (currentDriver.detectionInfo.hardwareFound == true)
+                    if (currentDriver.detectionInfo.hardwareFound)
                     {
                         Journal.TraceInformation($"DriverManager: Found hardware - Driver id {currentDriver.Id}, Hardware Signature {currentDriverInfo.hwSignature}, Current Driver Version {currentDriverInfo.currentDriverVersion}, Current Package Version {currentDriverInfo.currentPackageVersion}, 4ID Detected {currentDriverInfo.is4ID}\n");
 
@@ -708,11 +707,11 @@ namespace Driver_Manager
             string driverVersion = currentDriver.Installed_Version;
             try
             {
-                string installedVersion = currentDriver.Installer_Result_Key;
+                string installerResultKey = currentDriver.Installer_Result_Key;
                 if (Environment.Is64BitOperatingSystem)
                 {
                     RegistryKey software64bit = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
-                    using (RegistryKey key = software64bit.OpenSubKey(installedVersion))
+                    using (RegistryKey key = software64bit.OpenSubKey(installerResultKey))
                     {
                         driverVersion = key?.GetValue("version") != null ? key.GetValue("version").ToString() : currentDriver.Installed_Version;
                     }
@@ -720,7 +719,7 @@ namespace Driver_Manager
                 else
                 {
                     RegistryKey software32bit = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
-                    using (RegistryKey key = software32bit.OpenSubKey(installedVersion))
+                    using (RegistryKey key = software32bit.OpenSubKey(installerResultKey))
                     {
                         driverVersion = key?.GetValue("version") != null ? key.GetValue("version").ToString() : currentDriver.Installed_Version;
                     }
@@ -944,12 +943,12 @@ namespace Driver_Manager
                     if (null != xDataTable)
                         for (var i = 0; i < xDataTable.Rows.Count; i++)
                         {
-                            var spl = new Chipset();
+                            var chipset = new Chipset();
 
-                            spl.Id = Convert.ToInt32(xDataTable.Rows[i][apiChipset_ID].ToString());
-                            spl.Name = xDataTable.Rows[i][apiChipset_Name].ToString();
+                            chipset.Id = Convert.ToInt32(xDataTable.Rows[i][apiChipset_ID].ToString());
+                            chipset.Name = xDataTable.Rows[i][apiChipset_Name].ToString();
 
-                            results.Add(spl);
+                            results.Add(chipset);
                         }
                 }
                 catch (WebException)
@@ -1011,7 +1010,7 @@ namespace Driver_Manager
         /// </summary>
         public void GetOsDetails()
         {
-            Dictionary<int, OS> _tempOsDataList = new Dictionary<int, OS>();
+            Dictionary<int, OS> osDataList = new Dictionary<int, OS>();
             // get operating systems for driver selection purposes.  Since most Intel Desktop platform board support multiple OSes
             // I decided to treat these as a separate part of teh driver selection for Manual Search mode.  If you don't like that
             // functionality then you simply reorder this so that we only query the Operation System information after the motherboard
@@ -1031,11 +1030,11 @@ namespace Driver_Manager
                             OS winOS = new OS();
 
                             winOS.Name = xDataTable.Rows[i][apiOperatingSystem_Name].ToString();
-                            winOS.Is64Bit = xDataTable.Rows[i][apiOperatingSystem_Is64_Bit].ToString() == "1" ? true : false;
-                            winOS.IsServer = xDataTable.Rows[i][apiOperatingSystem_IsServer].ToString() == "1" ? true : false;
+                            winOS.Is64Bit = xDataTable.Rows[i][apiOperatingSystem_Is64_Bit].ToString() == "1";
+                            winOS.IsServer = xDataTable.Rows[i][apiOperatingSystem_IsServer].ToString() == "1";
                             winOS.Version = xDataTable.Rows[i][apiOperatingSystem_Version].ToString();
                             winOS.Id = Convert.ToInt32(xDataTable.Rows[i][apiOperatingSystem_EPM_ID].ToString());
-                            _tempOsDataList.Add(winOS.Id, winOS);
+                            osDataList.Add(winOS.Id, winOS);
                         }
                 }
                 catch (WebException)
@@ -1043,7 +1042,7 @@ namespace Driver_Manager
                     throw;
                 }
             }
-            this.OSDataList = _tempOsDataList;
+            this.OSDataList = osDataList;
         }
 
         /// <summary>
@@ -1160,19 +1159,19 @@ namespace Driver_Manager
                             try
                             {
                                 // node is a RemoteDriver object
-                                var _d = new Driver(node.OuterXml);
-                                _d.PreferedLanguage = DriverManagerSettings.PreferedLanguage;
+                                var driver = new Driver(node.OuterXml);
+                                driver.PreferedLanguage = DriverManagerSettings.PreferedLanguage;
 
-                                if (_d.HardwareSignatures.Any())
+                                if (driver.HardwareSignatures.Any())
                                 {
-                                    _d.HardwareSignature = _d.detectionInfo.hwSignature = string.Join("|", _d.HardwareSignatures);
+                                    driver.HardwareSignature = driver.detectionInfo.hwSignature = string.Join("|", driver.HardwareSignatures);
                                 }
 
-                                if (!_drivers.ContainsKey(_d.File_Url))
+                                if (!_drivers.ContainsKey(driver.File_Url))
                                 {
-                                    Journal.TraceInformation($"Found driver in api. Driver Id {_d.Id}");
-                                    _drivers.Add(_d.File_Url, _d);
-                                    AddlistenForDriverEvent(_d);
+                                    Journal.TraceInformation($"Found driver in api. Driver Id {driver.Id}");
+                                    _drivers.Add(driver.File_Url, driver);
+                                    AddlistenForDriverEvent(driver);
                                 }
                             }
                             catch (Exception e)
@@ -1275,14 +1274,14 @@ namespace Driver_Manager
                         for (var node = xmlRoot.FirstChild; null != node; node = node.NextSibling)
                         {
                             // node is a RemoteDriver object
-                            var _d = new Driver(node.OuterXml);
+                            var driver = new Driver(node.OuterXml);
 
-                            if (_d.IntelComponent && _d.Supported_OS_ID.Contains(_OS.Id))
+                            if (driver.IntelComponent && driver.Supported_OS_ID.Contains(_OS.Id))
                             {
-                                for (int i = 0; i < _d.HardwareSignatures.Count; i++)
+                                for (int i = 0; i < driver.HardwareSignatures.Count; i++)
                                 {
                                     Driver driverCopy = new Driver(node.OuterXml);
-                                    driverCopy.HardwareSignature = driverCopy.detectionInfo.hwSignature = _d.HardwareSignatures[i];
+                                    driverCopy.HardwareSignature = driverCopy.detectionInfo.hwSignature = driver.HardwareSignatures[i];
                                     driverCopy.PreferedLanguage = DriverManagerSettings.PreferedLanguage;
                                     results.Add(driverCopy);
                                 }
@@ -1487,8 +1486,8 @@ namespace Driver_Manager
             string driverLocation = GetSubDirectoryPath(currentDriver.Value.RootDirectory);
             if (Directory.Exists(driverLocation) && File.Exists(Path.Combine(driverLocation, currentDriver.Value.File_Name)))
             {
-                var driverManager = new DriverManagerHistory();
-                HistoryRecord history = driverManager.GetDownloadHistoryRecord(currentDriver.Value.Id);
+                var downloadHistory = new DriverManagerHistory();
+                HistoryRecord history = downloadHistory.GetDownloadHistoryRecord(currentDriver.Value.Id);
 
                 if (history.ReleaseDate.Equals(currentDriver.Value.Release_Date))
                 {
@@ -1529,7 +1528,7 @@ namespace Driver_Manager
         {
             foreach (KeyValuePair<string, Driver> currentDriver in _driverDownloadQueue)
             {
-                if (currentDriver.Value.wasQueued != false)
+                if (currentDriver.Value.wasQueued)
                 {
                     currentDriver.Value.pauseDownloadEvent.Set();
                 }
@@ -1595,28 +1594,28 @@ namespace Driver_Manager
 
         private void DriverStoppedDownloadingHandler(object sender, DownloadStoppedEventArgs driverStoppedData)
         {
-            HistoryRecord driver = new HistoryRecord();
-            driver.driverID = driverStoppedData.driver_ID;
-            driver.driverName = _driverDownloadQueue[driverStoppedData.driver_ID].Driver_Name;
-            driver.fileName = _driverDownloadQueue[driverStoppedData.driver_ID].File_Name;
-            driver.downloadFolder = _driverDownloadQueue[driverStoppedData.driver_ID].DownloadDirectory;
-            driver.driverVersion = _driverDownloadQueue[driverStoppedData.driver_ID].Installed_Version;
-            driver.packageVersion = _driverDownloadQueue[driverStoppedData.driver_ID].Version;
-            driver.status = driverStoppedData.stoppedState;
+            HistoryRecord record = new HistoryRecord();
+            record.driverID = driverStoppedData.driver_ID;
+            record.driverName = _driverDownloadQueue[driverStoppedData.driver_ID].Driver_Name;
+            record.fileName = _driverDownloadQueue[driverStoppedData.driver_ID].File_Name;
+            record.downloadFolder = _driverDownloadQueue[driverStoppedData.driver_ID].DownloadDirectory;
+            record.driverVersion = _driverDownloadQueue[driverStoppedData.driver_ID].Installed_Version;
+            record.packageVersion = _driverDownloadQueue[driverStoppedData.driver_ID].Version;
+            record.status = driverStoppedData.stoppedState;
             if (driverStoppedData.stoppedState == DownloadStoppedEventArgs.Status.Partial)
             {
-                driver.bytesDownloaded = _driverDownloadQueue[driverStoppedData.driver_ID].resumeLocation;
-                driver.HWSig = _driverDownloadQueue[driverStoppedData.driver_ID].HardwareSignature;
+                record.bytesDownloaded = _driverDownloadQueue[driverStoppedData.driver_ID].resumeLocation;
+                record.HWSig = _driverDownloadQueue[driverStoppedData.driver_ID].HardwareSignature;
             }
-            driver.OS_ID = OSID;
-            driver.productNameId = _motherboard.Id;
-            driver.isHidden = false;
+            record.OS_ID = OSID;
+            record.productNameId = _motherboard.Id;
+            record.isHidden = false;
 
             if (driverStoppedData.stoppedState == DownloadStoppedEventArgs.Status.Complete)
             {
-                driver.downloadDate = DateTime.Now;
-                driver.ReleaseDate = _driverDownloadQueue[driverStoppedData.driver_ID].Release_Date;
-                _downloadHistory.Add(driver);
+                record.downloadDate = DateTime.Now;
+                record.ReleaseDate = _driverDownloadQueue[driverStoppedData.driver_ID].Release_Date;
+                _downloadHistory.Add(record);
             }
 
             DownloadStopped?.Invoke(this, driverStoppedData);
@@ -1627,11 +1626,11 @@ namespace Driver_Manager
             }
 
             // Since this method is called after every download event, we can check to see if there are no remaining downloads
-            bool _isComplete = IsDownloadQueueFinished();
+            bool isComplete = IsDownloadQueueFinished();
 
             // We are now done with all downloads and can notify of this situation; the history holds
             // the completed ones whichever way the last download stopped
-            if (_isComplete)
+            if (isComplete)
             {
                 _downloadHistory.Save();
                 AllDownloadsStopped?.Invoke(this);
@@ -1644,7 +1643,7 @@ namespace Driver_Manager
         /// </summary>
         private bool IsDownloadQueueFinished()
         {
-            bool _isComplete = true;
+            bool isComplete = true;
             lock (_driverDownloadQueue)
                 foreach (var driverInQueue in _driverDownloadQueue)
                 {
@@ -1653,11 +1652,11 @@ namespace Driver_Manager
                         Driver.State.Paused == driverInQueue.Value.DriverState ||
                         Driver.State.Installing == driverInQueue.Value.DriverState)
                     {
-                        _isComplete = false;
+                        isComplete = false;
                         break;
                     }
                 }
-            return _isComplete;
+            return isComplete;
         }
         private void DisposeDownloadThread()
         {
@@ -1940,13 +1939,13 @@ namespace Driver_Manager
 
                         if (driver != null)
                         {
-                            Driver _editedDriver = (Driver)driver.Clone();
-                            _editedDriver.IsInstalled = (currentBoardDriver.installDate != null) ? true : false;
-                            _editedDriver._driverState = Driver.State.Downloaded;
-                            _editedDriver.DownloadDirectory = currentBoardDriver.downloadFolder;
-                            if (DriversToInstallList == null || DriversToInstallList.Contains(_editedDriver.File_Url))
+                            Driver editedDriver = (Driver)driver.Clone();
+                            editedDriver.IsInstalled = currentBoardDriver.installDate != null;
+                            editedDriver._driverState = Driver.State.Downloaded;
+                            editedDriver.DownloadDirectory = currentBoardDriver.downloadFolder;
+                            if (DriversToInstallList == null || DriversToInstallList.Contains(editedDriver.File_Url))
                             {
-                                _driverInstallQueue.Add(_editedDriver.File_Url, _editedDriver);
+                                _driverInstallQueue.Add(editedDriver.File_Url, editedDriver);
                             }
                         }
                     }
@@ -1998,8 +1997,7 @@ namespace Driver_Manager
         /// <returns>Returns the IDUU version details corresponding to the latest IDUU version.</returns>
         public IduuVersionDetails GetLatestIduuDetails()
         {
-            var iduuVersion = GetIduuVersionDetails();
-            return iduuVersion.OrderByDescending(O => O.VersionNumber).FirstOrDefault();
+            return GetIduuVersionDetails().OrderByDescending(O => O.VersionNumber).FirstOrDefault();
         }
 
         /// <summary>
